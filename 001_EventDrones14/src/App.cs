@@ -1,0 +1,58 @@
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Newtonsoft.Json;
+using EventDrones1._4.Page;
+using EventDrones1._4.Model;
+using EventDrones1._4.Connections;
+
+namespace EventDrones1._4{
+	public class App: Xamarin.Forms.Application{
+		LoginConnection myLoginConnection;
+
+		public App(){
+			if(FileExists()){
+				LoginUsingAuth();
+			}else{
+				MainPage = new NavigationPage(new Login());
+			}
+		}
+
+		public async void LoginUsingAuth(){
+			if(await AuthCheck()){
+				User.Auth = myLoginConnection.Auth;
+				User.Name = myLoginConnection.Name;
+				User.Surname = myLoginConnection.Surname;
+				User.Email = myLoginConnection.Email;
+				User.Address = myLoginConnection.Address;
+				User.Phone = myLoginConnection.Phone;
+				User.Rank = myLoginConnection.Rank;
+				User.UUID = myLoginConnection.Uuid;
+				MainPage = new NavigationPage(new TabLayout());
+			}else{
+				MainPage = new NavigationPage(new Login());
+			}
+		}
+
+		async Task<bool> AuthCheck(){
+			string savedFileName = DependencyService.Get<ISaveAndLoad> ().LoadText ("Profile.txt");
+			myLoginConnection = new LoginConnection ();
+			return await myLoginConnection.Login (savedFileName);
+		}
+
+		bool FileExists(){
+			try {
+				var savedFileName = DependencyService.Get<ISaveAndLoad>().FileExists("Profile.txt");
+				return savedFileName;
+			}catch(System.Exception){
+				return false;
+			}
+
+		}
+
+		protected override void OnStart (){}
+		protected override void OnSleep (){}
+		protected override void OnResume (){}
+	}
+}

@@ -1,0 +1,78 @@
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using EventDrones1._4.Connections;
+using EventDrones1._4.Model;
+using System.Threading.Tasks;
+
+namespace EventDrones1._4.Page
+{
+    public class SplashPage : ContentPage
+    {
+        private LoginConnection myLoginConnection;
+
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
+        LogoToRender Logo;
+
+        public SplashPage()
+        {
+            this.InitializeComponent();
+            DisplayAlert("", "Checking account information...", " ");
+            if (FileExists())
+                LoginUsingAuth();
+            else
+                Navigation.PushAsync(new Login());
+        }
+
+        public async void goToLogin()
+        {
+            Navigation.InsertPageBefore(new Login(), this);
+            await Navigation.PopAsync();
+        }
+
+
+        public async void LoginUsingAuth()
+        {
+            bool success = await AuthCheck();
+            if (success)
+            {
+                User.Auth = myLoginConnection.Auth;
+                User.Name = myLoginConnection.Name;
+                User.Surname = myLoginConnection.Surname;
+                User.Email = myLoginConnection.Email;
+                User.Address = myLoginConnection.Address;
+                User.Phone = myLoginConnection.Phone;
+
+                Navigation.InsertPageBefore(new TabLayout(), this);
+                await Navigation.PopAsync();
+            }
+            else
+            {
+                Navigation.InsertPageBefore(new Login(), this);
+                await Navigation.PopAsync();
+            }
+
+        }
+
+        private async Task<bool> AuthCheck()
+        {
+            string auth = DependencyService.Get<ISaveAndLoad>().LoadText("Profile.txt");
+            myLoginConnection = new LoginConnection();
+            var success = await myLoginConnection.Login(auth);
+            return success;
+        }
+
+        private bool FileExists()
+        {
+            return DependencyService.Get<ISaveAndLoad>().FileExists("Profile.txt");
+        }
+
+
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
+        private void InitializeComponent()
+        {
+            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(SplashPage));
+            Logo = this.FindByName<LogoToRender>("Logo");
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using Android.Widget;
+using Android.App;
+using Android.Views;
+using System.Collections.ObjectModel;
+using EventDrones1._4.Model;
+using EventDrones1._4;
+
+namespace EventDrones1._4.Droid
+{
+	public class CustomEventAdapter :BaseAdapter
+	{
+		readonly Activity context;
+
+		public override int Count{ 
+			get {
+				if (eventi != null)
+					return eventi.Count;
+				return -1;
+			}
+		}
+
+		ObservableCollection<Event> eventi = new ObservableCollection<Event> ();
+		public CustomEventAdapter(Activity context, EventListToRender view) : base ()
+		{
+			this.context = context;
+			eventi = view.BindingContext as ObservableCollection<Event>;
+		}
+
+		public override long GetItemId (int position) 
+		{ 
+			return position;
+		}
+
+		public override View GetView (int position, View convertView, ViewGroup parent)
+		{ 
+			Event item = eventi [position];
+
+			View view = convertView;
+			if (view == null) {
+				view = context.LayoutInflater.Inflate (2130903079, null);
+			}
+
+			view.FindViewById<TextView> (2131361917).Text = item.ClubName;
+			view.FindViewById<TextView> (2131361920).Text = item.Address;
+			view.FindViewById<TextView> (2131361918).Text = item.Begin.ToString ("yyyy-MM-dd");
+
+			return view;
+		}
+		public Event GetEvent(int position) 
+		{ 
+			return eventi [position];
+		}
+
+		public override Java.Lang.Object GetItem (int position)
+		{ 
+			return null;
+		}
+	}
+}

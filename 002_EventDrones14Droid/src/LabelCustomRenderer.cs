@@ -1,0 +1,22 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Android.Widget;
+
+[assembly: ExportRenderer(typeof(LabelCustom), typeof(EventDrones1._4.Droid.LabelCustomRenderer))]
+namespace EventDrones1._4.Droid
+{
+	public class LabelCustomRenderer : LabelRenderer
+	{
+		protected override void OnElementChanged(ElementChangedEventArgs<Label> e)
+		{
+			base.OnElementChanged(e);
+
+			if (Control != null)
+			{
+				Control.SetBackgroundResource(2130903078);
+				Control.SetTextColor (Android.Graphics.Color.Argb (255, 0, 0, 0));
+				Control.SetSingleLine (false);
+			}
+		}
+	}
+}

@@ -1,0 +1,22 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Android.Widget;
+
+[assembly: ExportRenderer(typeof(Logo), typeof(EventDrones1._4.Droid.LogoRenderer))]
+namespace EventDrones1._4.Droid
+{
+	public class LogoRenderer : ImageRenderer
+	{
+		protected override void OnElementChanged(ElementChangedEventArgs<Image> e)
+		{
+			base.OnElementChanged(e);
+
+			if (Control != null)
+			{
+				Control.SetImageDrawable(Resources.GetDrawable(2130837699));
+				Control.Visibility = Android.Views.ViewStates.Visible;
+
+			}
+		}
+	}
+}
