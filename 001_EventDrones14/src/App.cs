@@ -12,6 +12,7 @@ namespace EventDrones1._4{
 		LoginConnection myLoginConnection;
 
 		public App(){
+			Options.LoadOptions();
 			if(FileExists()){
 				LoginUsingAuth();
 			}else{

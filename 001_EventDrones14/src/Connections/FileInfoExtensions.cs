@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using Plugin.FilePicker.Abstractions;
@@ -18,6 +19,26 @@ namespace EventDrones1._4.Connections
         "--{0}\r\n" +
         "Content-Disposition: form-data; name=\"{1}\"; filename=\"{2}\"\r\n" +
         "Content-Type: {3}\r\n\r\n";
+
+      public const string FieldTemplate =
+        "--{0}\r\n" +
+        "Content-Disposition: form-data; name=\"{1}\"\r\n\r\n" +
+        "{2}\r\n";
+
+    /// <summary>
+    /// Extension to write the text fields into the POST message
+    /// </summary>
+    /// <param name="fields"></param>
+    /// <param name="stream"></param>
+    /// <param name="mimeBoundary"></param>
+      public static void WriteMultipartFormData(this Dictionary<string, string> fields, Stream stream, string mimeBoundary)
+        {
+          foreach (var field in fields)
+            {
+            var fieldbytes = Encoding.UTF8.GetBytes(string.Format(FieldTemplate, mimeBoundary, field.Key, field.Value));
+            stream.Write(fieldbytes, 0, fieldbytes.Length);
+            }
+        }
 
     /// <summary>
     /// Extension to write the picked file into the POST message

@@ -11,8 +11,6 @@ namespace EventDrones1._4.Page
     using Xamarin.Forms.Xaml;
 
     using EventDrones1._4;
-    using EventDrones1._4.SQLite;
-    using EventDrones1._4.Controls;
     using EventDrones1._4.Model;
     using EventDrones1._4.Connections;
 

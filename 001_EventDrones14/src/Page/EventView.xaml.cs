@@ -93,6 +93,7 @@ namespace EventDrones1._4.Page
 			this.IsBusy = true;
 
 			PopulateViewCell ();
+			peopleMap = Model.Options.peopleMap.map;
 			PopulatePeople ();
 
 			EventListWin.BindingContext = lista;
