@@ -4,6 +4,7 @@ using Xamarin.Forms.Platform.Android;
 using Android.Widget;
 using Android.Graphics;
 using Android.Views;
+[assembly: ExportRenderer(typeof(CircularProfileImageToRender), typeof(EventDrones1._4.Droid.CircularProfileImageRenderer))]
 
 namespace EventDrones1._4.Droid
 {

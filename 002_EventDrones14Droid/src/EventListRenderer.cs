@@ -6,6 +6,7 @@ using EventDrones1._4.Model;
 using System.Collections.ObjectModel;
 using Android.App;
 using Android.Graphics.Drawables;
+[assembly: ExportRenderer(typeof(EventListToRender), typeof(EventDrones1._4.Droid.EventListRenderer))]
 
 
 namespace EventDrones1._4.Droid

@@ -5,6 +5,7 @@ using Xamarin.Forms.Maps.Android;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms;
+[assembly: ExportRenderer(typeof(ExtendedEventMap), typeof(EventDrones1._4.Droid.ExtendedEventMapRenderer))]
 
 namespace EventDrones1._4.Droid
 {

@@ -14,6 +14,7 @@ using Android.Net;
 using System.Text;
 using Acr.UserDialogs;
 using EventDrones1._4.Model;
+[assembly: Dependency(typeof(EventDrones1._4.Droid.GalleryImageService))]
 
 namespace EventDrones1._4.Droid
 {

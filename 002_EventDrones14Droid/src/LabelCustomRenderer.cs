@@ -2,7 +2,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Android.Widget;
 
-[assembly: ExportRenderer(typeof(LabelCustom), typeof(EventDrones1._4.Droid.LabelCustomRenderer))]
+[assembly: ExportRenderer(typeof(LabelToRender), typeof(EventDrones1._4.Droid.LabelCustomRenderer))]
 namespace EventDrones1._4.Droid
 {
 	public class LabelCustomRenderer : LabelRenderer

@@ -7,6 +7,7 @@ using EventDrones1._4.Model;
 using System.Collections.ObjectModel;
 using Android.App;
 using Android.Graphics.Drawables;
+[assembly: ExportRenderer(typeof(ListViewToRender), typeof(EventDrones1._4.Droid.ListViewCustomRenderer))]
 
 namespace EventDrones1._4.Droid
 {

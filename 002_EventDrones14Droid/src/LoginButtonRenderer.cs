@@ -4,7 +4,7 @@ using Xamarin.Forms.Platform.Android;
 using Android.Widget;
 using Android.Graphics;
 
-[assembly: ExportRenderer(typeof(LoginButton), typeof(EventDrones1._4.Droid.LoginButtonRenderer))]
+[assembly: ExportRenderer(typeof(LoginButtonToRender), typeof(EventDrones1._4.Droid.LoginButtonRenderer))]
 namespace EventDrones1._4.Droid
 {
 	public class LoginButtonRenderer : ButtonRenderer

@@ -2,7 +2,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Android.Widget;
 
-[assembly: ExportRenderer(typeof(Logo), typeof(EventDrones1._4.Droid.LogoRenderer))]
+[assembly: ExportRenderer(typeof(LogoToRender), typeof(EventDrones1._4.Droid.LogoRenderer))]
 namespace EventDrones1._4.Droid
 {
 	public class LogoRenderer : ImageRenderer

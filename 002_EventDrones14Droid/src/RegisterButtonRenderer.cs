@@ -4,7 +4,7 @@ using Xamarin.Forms.Platform.Android;
 using Android.Widget;
 using Android.Graphics;
 
-[assembly: ExportRenderer(typeof(RegisterButton), typeof(EventDrones1._4.Droid.RegisterButtonRenderer))]
+[assembly: ExportRenderer(typeof(RegisterButtonToRender), typeof(EventDrones1._4.Droid.RegisterButtonRenderer))]
 namespace EventDrones1._4.Droid
 {
 	public class RegisterButtonRenderer : ButtonRenderer
