@@ -236,7 +236,7 @@ namespace Android
                 }), name => name.StartsWith("System.Net.Http.HttpRequestOut"));
             }));
         }
-        static bool watching;
+        static bool watching, alerting;
 
         sealed class Observer<T> : IObserver<T>
         {
@@ -292,11 +292,13 @@ namespace Android
             application = app;
             Application.Current = app;
             app.NavigationProxy.Inner = new ModalNavigation(modals);
-            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) =>
-            {
-                Show("[alert] " + alert.Title + ": " + alert.Message + " [" + alert.Cancel + "]");
-                alert.SetResult(false);
-            });
+            if (!alerting)
+                MessagingCenter.Subscribe<Page, AlertArguments>(typeof(Phone), Page.AlertSignalName, (page, alert) =>
+                {
+                    Current.Show("[alert] " + alert.Title + ": " + alert.Message + " [" + alert.Cancel + "]");
+                    alert.SetResult(false);
+                });
+            alerting = true;
             app.SendStart();
         }
 

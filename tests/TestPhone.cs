@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using Android;
+using EventsServer;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace EventDrones14.Tests
+{
+    /// <summary>A fresh server stand-in and a phone with an empty personal folder, driven as a person would.</summary>
+    public sealed class TestPhone : IDisposable
+    {
+        public const string RootEmail = "root@events.example", RootPassword = "RootPass2024";
+
+        readonly StandInServer server;
+        readonly PhoneSettings settings;
+        Phone phone;
+
+        public TestPhone(string gps = null)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "eventdrones-test-" + Guid.NewGuid().ToString("N"));
+            server = StandInServer.StartAsync(0, Path.Combine(folder, "server.crt")).GetAwaiter().GetResult();
+            settings = new PhoneSettings
+            {
+                DataFolder = Path.Combine(folder, "phone"),
+                Proxy = "127.0.0.1:" + server.ProxyPort,
+                CertificateFile = server.CertFile,
+                Gps = gps == null ? null : Tuple.Create(double.Parse(gps.Split(',')[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(gps.Split(',')[1], System.Globalization.CultureInfo.InvariantCulture)),
+            };
+        }
+
+        /// <summary>The app's personal folder.</summary>
+        public string Files => Path.Combine(settings.DataFolder, "Documents");
+
+        /// <summary>Starts the app from the launcher, as after switching the phone on; the personal folder stays.</summary>
+        public string Boot()
+        {
+            phone = new Phone(typeof(EventDrones1._4.Droid.MainActivity).Assembly, settings);
+            return phone.Boot();
+        }
+
+        public string Do(params string[] lines) => phone.Do(lines);
+
+        /// <summary>Boots and logs in through the Login page.</summary>
+        public string LogIn(string email, string password)
+        {
+            Boot();
+            Do("type Email " + email, "type Password " + password);
+            return Do("tap LoginButton");
+        }
+
+        /// <summary>Setup straight through the server stand-in's API, as another phone would.</summary>
+        public JObject Api(string url, params string[] fields)
+        {
+            using (var client = new HttpClient(new HttpClientHandler { Proxy = new WebProxy("http://127.0.0.1:" + server.ProxyPort) }))
+            {
+                var form = new FormUrlEncodedContent(fields.Select(f => f.Split(new[] { '=' }, 2)).Select(f => new KeyValuePair<string, string>(f[0], f[1])));
+                return JObject.Parse(client.PostAsync("http://events-api.example/api/v1/" + url, form).Result.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        /// <summary>Signs a user up through the API and returns the auth token of its first log-in.</summary>
+        public string User(string email, string rank = "usr", string address = "Via Roma 1,Milano,Italia", string name = "Anna")
+        {
+            Api("user/signup", "email=" + email, "password=Passw0rd1", "name=" + name, "surname=Rossi", "address=" + address, "phone=3331234567", "prefix=+39");
+            if (rank != "usr")
+                Api("admin/user/" + (rank == "pre" ? "premium" : "admin"), "auth=" + Token(RootEmail, RootPassword), "email=" + email);
+            return Token(email, "Passw0rd1");
+        }
+
+        public string Token(string email, string password) =>
+            (string)Api("user/login", "email=" + email, "password=" + password)["results"]["authentication"]["auth"];
+
+        public void Dispose()
+        {
+            server.DisposeAsync().AsTask().Wait();
+            try { Directory.Delete(Path.GetDirectoryName(settings.DataFolder), true); } catch (IOException) { }
+        }
+    }
+}
