@@ -80,7 +80,7 @@ namespace EventDrones1._4.Page
                 }
             }
 
-                await Navigation.PopAsync();
+                await Navigation.PopModalAsync();
             
 
          }
