@@ -24,7 +24,7 @@ namespace EventDrones14.Tests
 
         public TestPhone(string gps = null)
         {
-            string folder = Path.Combine(Path.GetTempPath(), "eventdrones-test-" + Guid.NewGuid().ToString("N"));
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "eventdrones-test-" + Guid.NewGuid().ToString("N"))).FullName;
             server = StandInServer.StartAsync(0, Path.Combine(folder, "server.crt")).GetAwaiter().GetResult();
             settings = new PhoneSettings
             {
@@ -34,6 +34,9 @@ namespace EventDrones14.Tests
                 Gps = gps == null ? null : Tuple.Create(double.Parse(gps.Split(',')[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(gps.Split(',')[1], System.Globalization.CultureInfo.InvariantCulture)),
             };
         }
+
+        /// <summary>A folder for the test's own files (pictures, pdfs to pick).</summary>
+        public string Folder => Path.GetDirectoryName(settings.DataFolder);
 
         /// <summary>The app's personal folder.</summary>
         public string Files => Path.Combine(settings.DataFolder, "Documents");

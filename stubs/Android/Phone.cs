@@ -66,6 +66,7 @@ namespace Android
     public sealed class Phone
     {
         static int httpInFlight;
+        static long lastPost;
         static readonly CultureInfo Italian = new CultureInfo("it-IT");
 
         public static Phone Current { get; private set; }
@@ -82,7 +83,6 @@ namespace Android
         TextReader input;
         TextWriter output = TextWriter.Null;
         Thread uiThread;
-        long lastPost;
         Application application;
         Page shownPage;
         Tuple<double, double> gps;
@@ -112,6 +112,9 @@ namespace Android
             Plugin.StandInDevice.Ask = Ask;
             Plugin.StandInDevice.Print = Show;
             Plugin.StandInDevice.Gps = () => gps;
+            // The app waits for network answers on its UI thread; the phone's network stack must not wait for a thread.
+            ThreadPool.GetMinThreads(out int workers, out int completionPorts);
+            ThreadPool.SetMinThreads(Math.Max(workers, 16), completionPorts);
             WatchHttp();
             Current = this;
         }
@@ -190,6 +193,7 @@ namespace Android
         void Execute(Action action)
         {
             try { action(); }
+            catch (InputException mistake) { Show("! " + mistake.Message); }
             catch (PhoneCrashException) { throw; }
             catch (Exception e) { throw new PhoneCrashException(e); }
         }
@@ -231,6 +235,8 @@ namespace Android
                 if (listener.Name != "HttpHandlerDiagnosticListener") return;
                 listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
                 {
+                    // The answer's continuation is posted just after Stop: the quiet moment starts from there.
+                    lastPost = Environment.TickCount64;
                     if (e.Key.EndsWith(".Start")) Interlocked.Increment(ref httpInFlight);
                     else if (e.Key.EndsWith(".Stop")) Interlocked.Decrement(ref httpInFlight);
                 }), name => name.StartsWith("System.Net.Http.HttpRequestOut"));
