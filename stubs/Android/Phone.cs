@@ -518,29 +518,16 @@ namespace Android
 
         Page ShownPage() => Chain().LastOrDefault();
 
-        static IEnumerable<Element> Tree(Element element)
-        {
-            yield return element;
-            IEnumerable<Element> children =
-                element is ContentPage page ? new[] { page.Content } :
-                element is ScrollView scroll ? new[] { scroll.Content } :
-                element is ContentView content ? new[] { content.Content } :
-                element is Layout<View> layout ? layout.Children : Enumerable.Empty<Element>();
-            foreach (Element child in children.Where(c => c != null))
-                foreach (Element e in Tree(child))
-                    yield return e;
-        }
+        static IEnumerable<Element> Children(Element element) =>
+            (element is ContentPage page ? new[] { page.Content } :
+             element is ScrollView scroll ? new[] { scroll.Content } :
+             element is ContentView content ? new[] { content.Content } :
+             element is Layout<View> layout ? layout.Children : Enumerable.Empty<Element>()).Where(c => c != null);
 
-        static IEnumerable<Element> Visible(Element element)
-        {
-            if (element is VisualElement visual && !visual.IsVisible) return Enumerable.Empty<Element>();
-            IEnumerable<Element> children =
-                element is ContentPage page ? new[] { page.Content } :
-                element is ScrollView scroll ? new[] { scroll.Content } :
-                element is ContentView content ? new[] { content.Content } :
-                element is Layout<View> layout ? layout.Children : Enumerable.Empty<Element>();
-            return new[] { element }.Concat(children.Where(c => c != null).SelectMany(Visible));
-        }
+        static IEnumerable<Element> Tree(Element element) => new[] { element }.Concat(Children(element).SelectMany(Tree));
+
+        static IEnumerable<Element> Visible(Element element) =>
+            element is VisualElement visual && !visual.IsVisible ? Enumerable.Empty<Element>() : new[] { element }.Concat(Children(element).SelectMany(Visible));
 
         Android.Views.View NativeOf(VisualElement element) =>
             renderers.TryGetValue(element, out var renderer) ? renderer.View is ViewGroup group ? group.Children.FirstOrDefault() : null : null;
