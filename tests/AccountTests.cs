@@ -73,6 +73,8 @@ namespace EventDrones14.Tests
                 Assert.Contains("[alert] Login error: Wrong email address or password", screen);
                 Assert.Contains("[alert] Login error: ", phone.Do("type Email  ", "type Password  ", "tap LoginButton"));
                 Assert.False(File.Exists(Path.Combine(phone.Files, "Profile.txt")));
+                phone.ServerDown();
+                Assert.Contains("[alert] Error: Connection error. Please try again.", phone.Do("type Email anna@example.com", "type Password Passw0rd1", "tap LoginButton"));
             }
         }
 

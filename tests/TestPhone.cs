@@ -21,6 +21,7 @@ namespace EventDrones14.Tests
         readonly StandInServer server;
         readonly PhoneSettings settings;
         Phone phone;
+        bool serverDown;
 
         public TestPhone(string gps = null)
         {
@@ -80,9 +81,16 @@ namespace EventDrones14.Tests
         public string Token(string email, string password) =>
             (string)Api("user/login", "email=" + email, "password=" + password)["results"]["authentication"]["auth"];
 
+        /// <summary>The server stand-in goes away: the phone's requests fail to connect.</summary>
+        public void ServerDown()
+        {
+            if (!serverDown) server.DisposeAsync().AsTask().Wait();
+            serverDown = true;
+        }
+
         public void Dispose()
         {
-            server.DisposeAsync().AsTask().Wait();
+            ServerDown();
             try { Directory.Delete(Path.GetDirectoryName(settings.DataFolder), true); } catch (IOException) { }
         }
     }
