@@ -224,27 +224,25 @@ namespace Android
 
         static void WatchHttp()
         {
-            if (Interlocked.Exchange(ref httpInFlight, 0) != 0 || watching) return;
-            watching = true;
-            DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
-            {
-                if (listener.Name != "HttpHandlerDiagnosticListener") return;
-                listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
-                {
-                    if (e.Key.EndsWith(".Start")) Interlocked.Increment(ref httpInFlight);
-                    else if (e.Key.EndsWith(".Stop")) Interlocked.Decrement(ref httpInFlight);
-                }), name => name.StartsWith("System.Net.Http.HttpRequestOut"));
-            }));
+            if (Interlocked.Exchange(ref httpInFlight, 0) != 0 || watcher != null) return;
+            watcher = new HttpWatcher();
         }
-        static bool watching, alerting;
+        static HttpWatcher watcher;
+        static bool alerting;
 
-        sealed class Observer<T> : IObserver<T>
+        /// <summary>Counts a request from its start until HttpClient has read the whole response (the System.Net.Http event source), then lets the app's continuation come.</summary>
+        sealed class HttpWatcher : System.Diagnostics.Tracing.EventListener
         {
-            readonly Action<T> next;
-            public Observer(Action<T> next) { this.next = next; }
-            public void OnNext(T value) => next(value);
-            public void OnError(Exception error) { }
-            public void OnCompleted() { }
+            protected override void OnEventSourceCreated(System.Diagnostics.Tracing.EventSource source)
+            {
+                if (source.Name == "System.Net.Http") EnableEvents(source, System.Diagnostics.Tracing.EventLevel.Informational);
+            }
+
+            protected override void OnEventWritten(System.Diagnostics.Tracing.EventWrittenEventArgs e)
+            {
+                if (e.EventName == "RequestStart") Interlocked.Increment(ref httpInFlight);
+                else if (e.EventName == "RequestStop") { Current?.Post(() => { }); Interlocked.Decrement(ref httpInFlight); }
+            }
         }
 
         sealed class Looper : SynchronizationContext
