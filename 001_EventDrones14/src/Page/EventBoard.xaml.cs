@@ -206,7 +206,7 @@ namespace EventDrones1._4.Page
         {
             if (args.NewTextValue.Length > 500)
             {
-                MessageEditor.Text = args.NewTextValue.Remove(499);
+                MessageEditor.Text = args.NewTextValue.Remove(500);
             }
         }
 
