@@ -65,6 +65,22 @@ namespace EventDrones14.Tests
             }
         }
 
+        /// <summary>Adds an event as the app does (multipart): begins in so many days; fields override the defaults, "pdf" and "image" name file parts. Returns its id.</summary>
+        public string AddEvent(string auth, string club, string address, int inDays, params string[] fields)
+        {
+            string day = DateTime.Today.AddDays(inDays).ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+            var all = new Dictionary<string, string> { ["auth"] = auth, ["club_name"] = club, ["address"] = address, ["begin"] = day + " 10:00:00", ["end"] = day + " 18:00:00", ["user_limit"] = "0", ["drone_limit"] = "4", ["description"] = "Meet of " + club };
+            foreach (string[] f in fields.Select(f => f.Split(new[] { '=' }, 2))) all[f[0]] = f[1];
+            using (var client = new HttpClient(new HttpClientHandler { Proxy = new WebProxy("http://127.0.0.1:" + server.ProxyPort) }))
+            using (var form = new MultipartFormDataContent())
+            {
+                foreach (var f in all)
+                    if (f.Key == "pdf" || f.Key == "image") form.Add(new ByteArrayContent(new byte[] { 37, 80, 68, 70 }), f.Key, f.Value);
+                    else form.Add(new StringContent(f.Value), f.Key);
+                return (string)JObject.Parse(client.PostAsync("http://events-api.example/api/v1/event/add", form).Result.Content.ReadAsStringAsync().Result)["results"]["event_id"];
+            }
+        }
+
         /// <summary>Signs a user up through the API and returns the auth token of its first log-in.</summary>
         public string User(string email, string rank = "usr", string address = "Via Roma 1,Milano,Italia", string name = "Anna")
         {
