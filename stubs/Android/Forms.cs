@@ -69,6 +69,19 @@ namespace Xamarin.Forms
         protected override void DisableTimer() { timer?.Dispose(); timer = null; }
     }
 
+    /// <summary>The app's isolated storage, where UriImageSource keeps its cache.</summary>
+    sealed class AndroidIsolatedStorage : IIsolatedStorageFile
+    {
+        readonly System.IO.IsolatedStorage.IsolatedStorageFile store = System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication();
+
+        public Task CreateDirectoryAsync(string path) { store.CreateDirectory(path); return Task.CompletedTask; }
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(store.DirectoryExists(path));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(store.FileExists(path));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(store.GetLastWriteTime(path));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(store.OpenFile(path, mode, access));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(store.OpenFile(path, mode, access, share));
+    }
+
     sealed class AndroidPlatformServices : IPlatformServices
     {
         readonly Phone phone;
@@ -92,7 +105,7 @@ namespace Xamarin.Forms
         public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size == NamedSize.Large ? 22 : 14;
         public Color GetNamedColor(string name) => Color.Default;
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => new HttpClient().GetStreamAsync(uri);
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("No isolated storage on this phone");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AndroidIsolatedStorage();
         public void OpenUriAction(Uri uri) => phone.Show("[open] " + uri);
         public void QuitApplication() => phone.Quit();
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(100, 40));
