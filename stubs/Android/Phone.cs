@@ -427,7 +427,7 @@ namespace Android
                     if (!text.IsEnabled) { Show("! " + name + " is disabled"); return; }
                     ((IElementController)text).SetValueFromRenderer(InputView.TextProperty, rest ?? "");
                     break;
-                case "tap": Tap(Find<View>(name)); break;
+                case "tap": Tap(Find<View>(rest == null ? name : name + " " + rest)); break;
                 case "row": Row(Find<Xamarin.Forms.ListView>(name), int.Parse(rest)); break;
                 case "pick": Find<Picker>(name).SelectedIndex = int.Parse(rest); break;
                 case "date": Find<DatePicker>(name).Date = DateTime.ParseExact(rest, "yyyy-MM-dd", CultureInfo.InvariantCulture); break;
@@ -462,7 +462,7 @@ namespace Android
 
         T Find<T>(string name) where T : Element
         {
-            return Visible(ShownPage()).OfType<T>().FirstOrDefault(e => e.StyleId == name || (e.StyleId == null && e.GetType().Name == name))
+            return Visible(ShownPage()).OfType<T>().FirstOrDefault(e => e.StyleId == name || (e.StyleId == null && (e.GetType().Name == name || e is Button b && b.Text == name)))
                 ?? throw new InputException("no " + typeof(T).Name + " named " + name + " on screen");
         }
 
