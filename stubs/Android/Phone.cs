@@ -178,6 +178,8 @@ namespace Android
             try
             {
                 Execute(action);
+                // A request the command makes starts on the thread pool, and its answer is read after it stops: both get the quiet moment.
+                lastPost = Environment.TickCount64;
                 RunUntilIdle();
                 return Screen();
             }
@@ -232,7 +234,11 @@ namespace Android
                 listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
                 {
                     if (e.Key.EndsWith(".Start")) Interlocked.Increment(ref httpInFlight);
-                    else if (e.Key.EndsWith(".Stop")) Interlocked.Decrement(ref httpInFlight);
+                    else if (e.Key.EndsWith(".Stop"))
+                    {
+                        Interlocked.Decrement(ref httpInFlight);
+                        if (Current != null) Current.lastPost = Environment.TickCount64;
+                    }
                 }), name => name.StartsWith("System.Net.Http.HttpRequestOut"));
             }));
         }
