@@ -129,7 +129,7 @@ namespace EventDrones1._4.Page
             BeginTime.Format = "HH:mm";
             EndTime.Time = selectedEvent.End.TimeOfDay;
             EndTime.Format = "HH:mm";
-            
+            ClubName.Text = selectedEvent.ClubName;
         }
 
     }
