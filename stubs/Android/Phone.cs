@@ -4,7 +4,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -178,8 +178,6 @@ namespace Android
             try
             {
                 Execute(action);
-                // A request the command makes starts on the thread pool, and its answer is read after it stops: both get the quiet moment.
-                lastPost = Environment.TickCount64;
                 RunUntilIdle();
                 return Screen();
             }
@@ -202,14 +200,14 @@ namespace Android
             queue.Add(action);
         }
 
-        /// <summary>Runs the UI thread until nothing is queued, no request is out and nothing was posted for a moment; renders between turns.</summary>
+        /// <summary>Runs the UI thread until nothing is queued, no request is out or waits in the thread pool to be sent (HttpWebRequest sends from there) and nothing was posted for a moment; renders between turns.</summary>
         void RunUntilIdle(int quietMilliseconds = 150)
         {
             long deadline = Environment.TickCount64 + 60000;
             while (Environment.TickCount64 < deadline)
             {
                 if (queue.TryTake(out Action action, 20)) { Execute(action); continue; }
-                if (Volatile.Read(ref httpInFlight) > 0 || Environment.TickCount64 - lastPost < quietMilliseconds) continue;
+                if (Volatile.Read(ref httpInFlight) > 0 || ThreadPool.PendingWorkItemCount > 0 || Environment.TickCount64 - lastPost < quietMilliseconds) continue;
                 if (!Render()) return;
             }
         }
@@ -228,29 +226,27 @@ namespace Android
         {
             if (Interlocked.Exchange(ref httpInFlight, 0) != 0 || watching) return;
             watching = true;
-            DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
-            {
-                if (listener.Name != "HttpHandlerDiagnosticListener") return;
-                listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
-                {
-                    if (e.Key.EndsWith(".Start")) Interlocked.Increment(ref httpInFlight);
-                    else if (e.Key.EndsWith(".Stop"))
-                    {
-                        Interlocked.Decrement(ref httpInFlight);
-                        if (Current != null) Current.lastPost = Environment.TickCount64;
-                    }
-                }), name => name.StartsWith("System.Net.Http.HttpRequestOut"));
-            }));
+            new HttpWatcher();
         }
         static bool watching, alerting;
 
-        sealed class Observer<T> : IObserver<T>
+        /// <summary>HttpClient's own events: a request starts on the thread that makes it and stops once its answer is in; the reading after that gets the quiet moment.</summary>
+        sealed class HttpWatcher : EventListener
         {
-            readonly Action<T> next;
-            public Observer(Action<T> next) { this.next = next; }
-            public void OnNext(T value) => next(value);
-            public void OnError(Exception error) { }
-            public void OnCompleted() { }
+            protected override void OnEventSourceCreated(EventSource source)
+            {
+                if (source.Name == "System.Net.Http") EnableEvents(source, EventLevel.Informational);
+            }
+
+            protected override void OnEventWritten(EventWrittenEventArgs e)
+            {
+                if (e.EventName == "RequestStart") Interlocked.Increment(ref httpInFlight);
+                else if (e.EventName == "RequestStop")
+                {
+                    Interlocked.Decrement(ref httpInFlight);
+                    if (Current != null) Current.lastPost = Environment.TickCount64;
+                }
+            }
         }
 
         sealed class Looper : SynchronizationContext
