@@ -203,14 +203,14 @@ namespace Android
             queue.Add(action);
         }
 
-        /// <summary>Runs the UI thread until nothing is queued, no request is out and nothing was posted for a moment; renders between turns.</summary>
+        /// <summary>Runs the UI thread until nothing is queued, no request is out or waits in the thread pool to be sent (HttpWebRequest sends from there) and nothing was posted for a moment; renders between turns.</summary>
         void RunUntilIdle(int quietMilliseconds = 150)
         {
             long deadline = Environment.TickCount64 + 60000;
             while (Environment.TickCount64 < deadline)
             {
                 if (queue.TryTake(out Action action, 20)) { Execute(action); continue; }
-                if (Volatile.Read(ref httpInFlight) > 0 || Environment.TickCount64 - lastPost < quietMilliseconds) continue;
+                if (Volatile.Read(ref httpInFlight) > 0 || ThreadPool.PendingWorkItemCount > 0 || Environment.TickCount64 - lastPost < quietMilliseconds) continue;
                 if (!Render()) return;
             }
         }
@@ -428,7 +428,7 @@ namespace Android
                     if (!text.IsEnabled) { Show("! " + name + " is disabled"); return; }
                     ((IElementController)text).SetValueFromRenderer(InputView.TextProperty, rest ?? "");
                     break;
-                case "tap": Tap(Find<View>(name)); break;
+                case "tap": Tap(Find<View>(rest == null ? name : name + " " + rest)); break;
                 case "row": Row(Find<Xamarin.Forms.ListView>(name), int.Parse(rest)); break;
                 case "pick": Find<Picker>(name).SelectedIndex = int.Parse(rest); break;
                 case "date": Find<DatePicker>(name).Date = DateTime.ParseExact(rest, "yyyy-MM-dd", CultureInfo.InvariantCulture); break;
@@ -463,7 +463,7 @@ namespace Android
 
         T Find<T>(string name) where T : Element
         {
-            return Visible(ShownPage()).OfType<T>().FirstOrDefault(e => e.StyleId == name || (e.StyleId == null && e.GetType().Name == name))
+            return Visible(ShownPage()).OfType<T>().FirstOrDefault(e => e.StyleId == name || (e.StyleId == null && (e.GetType().Name == name || e is Button b && b.Text == name)))
                 ?? throw new InputException("no " + typeof(T).Name + " named " + name + " on screen");
         }
 
