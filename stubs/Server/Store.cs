@@ -122,7 +122,7 @@ internal sealed class Store
         Gazetteer = Gazetteer.Load(Path.Combine(dataDirectory, "gazetteer.csv"));
         var seeds = JsonSerializer.Deserialize<List<SeedUser>>(
             File.ReadAllText(Path.Combine(dataDirectory, "seed.json")),
-            new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
+            new JsonSerializerOptions { PropertyNameCaseInsensitive = true, ReadCommentHandling = JsonCommentHandling.Skip });
         foreach (var s in seeds)
         {
             var place = Gazetteer.Resolve(s.Address)
