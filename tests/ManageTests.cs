@@ -12,7 +12,7 @@ namespace EventDrones14.Tests
         /// <summary>A file in the phone's test folder (removed with it), as a person would pick it.</summary>
         static string MakeFile(TestPhone phone, string name, byte[] data)
         {
-            string path = Path.Combine(Path.GetDirectoryName(phone.Files), name);
+            string path = Path.Combine(phone.Folder, name);
             File.WriteAllBytes(path, data);
             return path;
         }
@@ -22,8 +22,7 @@ namespace EventDrones14.Tests
 
         /// <summary>Another phone's event, straight through the API.</summary>
         static void AddEvent(TestPhone phone, string auth, string club, int day, string address = "Via Po 10,Torino,Italia", string official = "0") =>
-            phone.Api("event/add", "auth=" + auth, "begin=" + Day(day) + " 10:00:00", "end=" + Day(day) + " 18:00:00", "address=" + address,
-                "user_limit=8", "drone_limit=3", "official=" + official, "club_name=" + club);
+            phone.AddEvent(auth, club, address, day, "user_limit=8", "drone_limit=3", "official=" + official);
 
         static string Row(int i, string club, string date, string address) =>
             "row " + i + ": event_row: TextView \"" + club + "\" | TextView \"" + date + "\" | TextView \"" + address + "\"";

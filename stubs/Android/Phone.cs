@@ -104,9 +104,9 @@ namespace Android
             var proxy = new WebProxy("http://" + settings.Proxy);
             HttpClient.DefaultProxy = proxy;
             WebRequest.DefaultWebProxy = proxy;
-            var trusted = File.Exists(settings.CertificateFile) ? X509Certificate2.CreateFromPem(File.ReadAllText(settings.CertificateFile)) : null;
             ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
-                errors == System.Net.Security.SslPolicyErrors.None || (trusted != null && certificate != null && certificate.GetRawCertData().SequenceEqual(trusted.RawData));
+                errors == System.Net.Security.SslPolicyErrors.None || (certificate != null && File.Exists(settings.CertificateFile)
+                    && certificate.GetRawCertData().SequenceEqual(X509Certificate2.CreateFromPem(File.ReadAllText(settings.CertificateFile)).RawData));
             gps = settings.Gps;
             Plugin.StandInDevice.Ask = Ask;
             Plugin.StandInDevice.Print = Show;
