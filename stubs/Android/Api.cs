@@ -143,13 +143,6 @@ namespace Android.Content.Res
     {
         internal AssetManager(string folder) { Folder = folder; }
         internal string Folder { get; }
-
-        public Stream Open(string fileName)
-        {
-            string path = System.IO.Path.Combine(Folder, fileName);
-            if (!File.Exists(path)) throw new Java.IO.IOException(fileName);
-            return File.OpenRead(path);
-        }
     }
 }
 

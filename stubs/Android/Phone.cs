@@ -227,8 +227,8 @@ namespace Android
 
         static void WatchHttp()
         {
-            if (Interlocked.Exchange(ref httpInFlight, 0) != 0 || watcher != null) return;
-            watcher = new HttpWatcher();
+            Interlocked.Exchange(ref httpInFlight, 0);
+            watcher = watcher ?? new HttpWatcher();
         }
         static HttpWatcher watcher;
         static bool alerting;
