@@ -30,13 +30,14 @@ using Map = Xamarin.Forms.Maps.Map;
 
 namespace Android
 {
-    /// <summary>Device settings: the app's personal folder, the network proxy and the certificate it trusts, a GPS fix.</summary>
+    /// <summary>Device settings: the app's personal folder, the network proxy and the certificate it trusts, a GPS fix, the locale.</summary>
     public sealed class PhoneSettings
     {
         public string DataFolder = Path.Combine(Path.GetTempPath(), "eventdrones-phone");
         public string Proxy = "127.0.0.1:8877";
         public string CertificateFile = Path.Combine(Path.GetTempPath(), "eventdrones-server.crt");
         public Tuple<double, double> Gps;
+        public string Locale = "it-IT";
 
         public static PhoneSettings Parse(string[] args)
         {
@@ -49,6 +50,7 @@ namespace Android
                     case "--proxy": settings.Proxy = args[i + 1]; break;
                     case "--cert": settings.CertificateFile = args[i + 1]; break;
                     case "--gps": settings.Gps = Phone.ParsePosition(args[i + 1].Split(',')); break;
+                    case "--locale": settings.Locale = args[i + 1]; break;
                     default: throw new ArgumentException("unknown option " + args[i]);
                 }
             }
@@ -66,7 +68,6 @@ namespace Android
     {
         static int httpInFlight;
         static long lastPost;
-        static readonly CultureInfo Italian = new CultureInfo("it-IT");
 
         public static Phone Current { get; private set; }
 
@@ -85,6 +86,8 @@ namespace Android
         Application application;
         Page shownPage;
         Tuple<double, double> gps;
+        readonly CultureInfo culture;
+        string certificateFile, trustedCertificate;
 
         public Phone(Assembly head, PhoneSettings settings)
         {
@@ -100,13 +103,12 @@ namespace Android
             // The app's personal folder: .NET finds it at $HOME/Documents.
             Directory.CreateDirectory(Path.Combine(settings.DataFolder, "Documents"));
             Environment.SetEnvironmentVariable("HOME", Path.GetFullPath(settings.DataFolder));
-            CultureInfo.DefaultThreadCurrentCulture = Italian;
+            culture = new CultureInfo(settings.Locale);
+            CultureInfo.DefaultThreadCurrentCulture = culture;
             var proxy = new WebProxy("http://" + settings.Proxy);
             HttpClient.DefaultProxy = proxy;
             WebRequest.DefaultWebProxy = proxy;
-            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
-                errors == System.Net.Security.SslPolicyErrors.None || (certificate != null && File.Exists(settings.CertificateFile)
-                    && certificate.GetRawCertData().SequenceEqual(X509Certificate2.CreateFromPem(File.ReadAllText(settings.CertificateFile)).RawData));
+            certificateFile = settings.CertificateFile;
             gps = settings.Gps;
             Plugin.StandInDevice.Ask = Ask;
             Plugin.StandInDevice.Print = Show;
@@ -176,7 +178,7 @@ namespace Android
             var looper = new Looper(this);
             SynchronizationContext.SetSynchronizationContext(looper);
             uiThread = Thread.CurrentThread;
-            CultureInfo.CurrentCulture = Italian;
+            CultureInfo.CurrentCulture = culture;
             try
             {
                 Execute(action);
@@ -225,6 +227,20 @@ namespace Android
             }
         }
 
+        /// <summary>The server stand-in's certificate is installed in the device's trust store (the user's root store), read again at each request so that it may be written after the phone starts.</summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        void TrustServerCertificate()
+        {
+            string pem = File.Exists(certificateFile) ? File.ReadAllText(certificateFile) : null;
+            if (pem == null || pem == trustedCertificate) return;
+            using (var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadWrite);
+                store.Add(X509Certificate2.CreateFromPem(pem));
+            }
+            trustedCertificate = pem;
+        }
+
         static void WatchHttp()
         {
             Interlocked.Exchange(ref httpInFlight, 0);
@@ -243,7 +259,7 @@ namespace Android
 
             protected override void OnEventWritten(System.Diagnostics.Tracing.EventWrittenEventArgs e)
             {
-                if (e.EventName == "RequestStart") Interlocked.Increment(ref httpInFlight);
+                if (e.EventName == "RequestStart") { Interlocked.Increment(ref httpInFlight); Current?.TrustServerCertificate(); }
                 else if (e.EventName == "RequestStop") { Current?.Post(() => { }); Interlocked.Decrement(ref httpInFlight); }
             }
         }

@@ -1,9 +1,10 @@
 // Stand-in for the events API server that the app calls; it is not the real server.
-// Hosts the API on two loopback ports (HTTP and HTTPS with a self-signed certificate for
-// api.example) and a small forward proxy on a third, so that clients keep the app's own URLs
+// Hosts the API on two loopback ports (HTTP and HTTPS with a self-signed certificate for the
+// app's three hosts) and a small forward proxy on a third, so that clients keep the app's own URLs
 // and reach the stand-in as through a phone's network proxy.
 using System.Collections.Concurrent;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -12,13 +13,15 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.AspNetCore.Server.Kestrel.Https;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace EventsServer;
 
 public sealed class StandInServer : IAsyncDisposable
 {
-    public const string CertificateHost = "api.example";
+    /// <summary>The hosts that the app calls over HTTPS: the certificate names them all.</summary>
+    public static readonly string[] CertificateHosts = { "api.example", "events-api.example", "events-server.example" };
 
     private static readonly byte[] BadRequest =
         Encoding.ASCII.GetBytes("HTTP/1.1 400 Bad Request\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
@@ -36,10 +39,13 @@ public sealed class StandInServer : IAsyncDisposable
     public int HttpPort { get; private set; }
     /// <summary>The internal HTTPS port of the API on 127.0.0.1.</summary>
     public int HttpsPort { get; private set; }
-    /// <summary>The self-signed certificate (with its private key) served for api.example.</summary>
+    /// <summary>The self-signed certificate (with its private key) served for the app's hosts.</summary>
     public X509Certificate2 Certificate { get; private set; }
     /// <summary>Where the certificate's public part was written, as PEM.</summary>
     public string CertFile { get; private set; }
+
+    /// <summary>The API requests that crossed the proxy in plain HTTP, where what they carry can be read on the way.</summary>
+    public ConcurrentQueue<string> PlainApiRequests { get; } = new();
 
     public static string DefaultCertFile => Path.Combine(Path.GetTempPath(), "eventdrones-server.crt");
 
@@ -72,14 +78,20 @@ public sealed class StandInServer : IAsyncDisposable
         listener = new TcpListener(IPAddress.Loopback, proxyPort);
         listener.Start();
         ProxyPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-        Certificate = CreateCertificate();
+        Certificate = SharedCertificate.Value;
 
         var builder = WebApplication.CreateEmptyBuilder(new WebApplicationOptions { ContentRootPath = dataDirectory });
         builder.WebHost.UseKestrelCore().ConfigureKestrel(k =>
         {
             k.AddServerHeader = false;
             k.Listen(IPAddress.Loopback, 0);
-            k.Listen(IPAddress.Loopback, 0, l => l.UseHttps(Certificate));
+            // The certificate is handed over at each handshake, so that the TLS stack reads this
+            // machine's certificate stores first when a client connects (as on its own server), not
+            // at start, before an in-process phone has set its home folder.
+            k.Listen(IPAddress.Loopback, 0, l => l.UseHttps(new TlsHandshakeCallbackOptions
+            {
+                OnConnection = _ => ValueTask.FromResult(new SslServerAuthenticationOptions { ServerCertificate = Certificate }),
+            }));
         });
         app = builder.Build();
         app.Run(api.HandleAsync);
@@ -96,12 +108,16 @@ public sealed class StandInServer : IAsyncDisposable
         acceptLoop = AcceptLoopAsync();
     }
 
+    /// <summary>One certificate for the process's life, as a server keeps its own: a phone that trusts it once goes on trusting it.</summary>
+    private static readonly Lazy<X509Certificate2> SharedCertificate = new(CreateCertificate);
+
     private static X509Certificate2 CreateCertificate()
     {
         using var rsa = RSA.Create(2048);
-        var request = new CertificateRequest("CN=" + CertificateHost, rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        var request = new CertificateRequest("CN=" + CertificateHosts[0], rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
         var san = new SubjectAlternativeNameBuilder();
-        san.AddDnsName(CertificateHost);
+        foreach (var host in CertificateHosts)
+            san.AddDnsName(host);
         request.CertificateExtensions.Add(san.Build());
         request.CertificateExtensions.Add(new X509BasicConstraintsExtension(false, false, 0, true));
         request.CertificateExtensions.Add(new X509KeyUsageExtension(
@@ -158,6 +174,8 @@ public sealed class StandInServer : IAsyncDisposable
             bool tunnel = parts.Length == 3 && parts[0] == "CONNECT" && parts[1].EndsWith(":443", StringComparison.Ordinal);
             bool plain = parts.Length == 3 && parts[1].StartsWith("http://", StringComparison.OrdinalIgnoreCase)
                 && parts[2].StartsWith("HTTP/1.", StringComparison.Ordinal);
+            if (plain && new Uri(parts[1]).AbsolutePath.StartsWith("/api/", StringComparison.Ordinal))
+                PlainApiRequests.Enqueue(parts[1]);
             if (!tunnel && !plain)
             {
                 await down.WriteAsync(BadRequest, stopping.Token);
