@@ -238,5 +238,17 @@ namespace EventDrones14.Tests
                 Assert.Contains(": 1 User @ 44.4938,11.3426", screen);
             }
         }
+
+        [Fact]
+        public void PeopleAndEventsKeepTheirPlacesOnAPhoneWithADecimalPoint()
+        {
+            using (var phone = new TestPhone(locale: "en-US"))
+            {
+                Setup(phone, new[] { "Duomo Flyers", Duomo, "2" });
+                string screen = phone.LogIn("anna@x.example", "Passw0rd1");
+                Assert.Contains(": 2 Users @ 45.4668,9.1905", screen);
+                Assert.Contains("pin 0: 0 @ 45.4641,9.1919 (" + Duomo + ")", phone.Do("tab 1"));
+            }
+        }
     }
 }

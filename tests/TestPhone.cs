@@ -23,7 +23,7 @@ namespace EventDrones14.Tests
         Phone phone;
         bool serverDown;
 
-        public TestPhone(string gps = null)
+        public TestPhone(string gps = null, string locale = "it-IT")
         {
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "eventdrones-test-" + Guid.NewGuid().ToString("N"))).FullName;
             server = StandInServer.StartAsync(0, Path.Combine(folder, "server.crt")).GetAwaiter().GetResult();
@@ -32,6 +32,7 @@ namespace EventDrones14.Tests
                 DataFolder = Path.Combine(folder, "phone"),
                 Proxy = "127.0.0.1:" + server.ProxyPort,
                 CertificateFile = server.CertFile,
+                Locale = locale,
                 Gps = gps == null ? null : Tuple.Create(double.Parse(gps.Split(',')[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(gps.Split(',')[1], System.Globalization.CultureInfo.InvariantCulture)),
             };
         }
@@ -59,13 +60,16 @@ namespace EventDrones14.Tests
             return Do("tap LoginButton");
         }
 
+        /// <summary>The server stand-in's API on its own port, past the phone's network.</summary>
+        string ApiUrl => "http://127.0.0.1:" + server.HttpPort + "/api/v1/";
+
         /// <summary>Setup straight through the server stand-in's API, as another phone would.</summary>
         public JObject Api(string url, params string[] fields)
         {
-            using (var client = new HttpClient(new HttpClientHandler { Proxy = new WebProxy("http://127.0.0.1:" + server.ProxyPort) }))
+            using (var client = new HttpClient(new HttpClientHandler { UseProxy = false }))
             {
                 var form = new FormUrlEncodedContent(fields.Select(f => f.Split(new[] { '=' }, 2)).Select(f => new KeyValuePair<string, string>(f[0], f[1])));
-                return JObject.Parse(client.PostAsync("http://events-api.example/api/v1/" + url, form).Result.Content.ReadAsStringAsync().Result);
+                return JObject.Parse(client.PostAsync(ApiUrl + url, form).Result.Content.ReadAsStringAsync().Result);
             }
         }
 
@@ -75,13 +79,13 @@ namespace EventDrones14.Tests
             string day = DateTime.Today.AddDays(inDays).ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
             var all = new Dictionary<string, string> { ["auth"] = auth, ["club_name"] = club, ["address"] = address, ["begin"] = day + " 10:00:00", ["end"] = day + " 18:00:00", ["user_limit"] = "0", ["drone_limit"] = "4", ["description"] = "Meet of " + club };
             foreach (string[] f in fields.Select(f => f.Split(new[] { '=' }, 2))) all[f[0]] = f[1];
-            using (var client = new HttpClient(new HttpClientHandler { Proxy = new WebProxy("http://127.0.0.1:" + server.ProxyPort) }))
+            using (var client = new HttpClient(new HttpClientHandler { UseProxy = false }))
             using (var form = new MultipartFormDataContent())
             {
                 foreach (var f in all)
                     if (f.Key == "pdf" || f.Key == "image") form.Add(new ByteArrayContent(new byte[] { 37, 80, 68, 70 }), f.Key, f.Value);
                     else form.Add(new StringContent(f.Value), f.Key);
-                return (string)JObject.Parse(client.PostAsync("http://events-api.example/api/v1/event/add", form).Result.Content.ReadAsStringAsync().Result)["results"]["event_id"];
+                return (string)JObject.Parse(client.PostAsync(ApiUrl + "event/add", form).Result.Content.ReadAsStringAsync().Result)["results"]["event_id"];
             }
         }
 
@@ -106,8 +110,10 @@ namespace EventDrones14.Tests
 
         public void Dispose()
         {
+            string[] plain = server.PlainApiRequests.ToArray();
             ServerDown();
             try { Directory.Delete(Path.GetDirectoryName(settings.DataFolder), true); } catch (IOException) { }
+            Assert.True(plain.Length == 0, "sent over plain HTTP: " + string.Join(", ", plain));
         }
     }
 }

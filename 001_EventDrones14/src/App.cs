@@ -14,6 +14,7 @@ namespace EventDrones1._4{
 		public App(){
 			Options.LoadOptions();
 			if(FileExists()){
+				MainPage = new ContentPage();
 				LoginUsingAuth();
 			}else{
 				MainPage = new NavigationPage(new Login());

@@ -26,7 +26,7 @@ namespace EventDrones1._4.Connections
         /// </summary>
         public bool MailError { get; set; }
 
-        private string server = "http://events-api.example";
+        private string server = "https://events-api.example";
         private string page;
         private string auth;
         private string id;
@@ -69,14 +69,14 @@ namespace EventDrones1._4.Connections
             {
             string content = "auth=" + auth;
             if (id != null)
-              content += "&email=" + id;
+              content += "&email=" + System.Net.WebUtility.UrlEncode(id);
 
             var client = new System.Net.Http.HttpClient();
             var p = client.PostAsync(page, new StringContent(content.ToString(), Encoding.UTF8, "application/x-www-form-urlencoded"));
 
             try
               {
-              ResultContent = p.Result.Content.ReadAsStringAsync().Result;
+              ResultContent = await (await p).Content.ReadAsStringAsync();
               }
             catch (Exception e)
               {

@@ -197,7 +197,7 @@ namespace EventDrones1._4.Connections
     /// </summary>
     public BoardConnection()
         {
-        server = "http://events-api.example";
+        server = "https://events-api.example";
 
         // To connect to every page
         pages = new Dictionary<ConnectionMode, string>

@@ -43,7 +43,7 @@ namespace EventDrones1._4.Connections
     /// </summary>
     public EventSubscriptionConnection()
       {
-      server = "http://events-api.example";
+      server = "https://events-api.example";
 
       // To connect to subscribe/unsubscribe
       dic = new Dictionary<SubscriptionMode, string>

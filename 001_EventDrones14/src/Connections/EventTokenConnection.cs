@@ -51,13 +51,13 @@ namespace EventDrones1._4.Connections
     /// <returns></returns>
     private async Task<bool>Conncection()
       {
-      string uri = "http://events-api.example" + "/api/v1/event/token/renew";
+      string uri = "https://events-api.example" + "/api/v1/event/token/renew";
       string content = "auth=" + auth + "&event_id=" + eventId;
       var httpClient = new System.Net.Http.HttpClient();
       var result = httpClient.PostAsync(uri, new StringContent(content.ToString(), Encoding.UTF8, "application/x-www-form-urlencoded"));
       try
 			{
-       ResultContent = result.Result.Content.ReadAsStringAsync().Result;
+       ResultContent = await (await result).Content.ReadAsStringAsync();
 			}
       catch(Exception e)
         {

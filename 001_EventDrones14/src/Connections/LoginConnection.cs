@@ -13,7 +13,7 @@ namespace EventDrones1._4.Connections
 {
     class LoginConnection
     {
-        const string SERVER = "http://events-server.example";
+        const string SERVER = "https://events-server.example";
 
         string email;
         string password;
@@ -46,7 +46,7 @@ namespace EventDrones1._4.Connections
             var httpResponseMessage = httpClient.PostAsync(uri, new StringContent(content.ToString(), Encoding.UTF8, @"application/x-www-form-urlencoded"));
             try
             {
-                var response = httpResponseMessage.Result;
+                var response = await httpResponseMessage;
                 ResultContent = response.Content.ReadAsStringAsync().Result;
             }
             catch (Exception)

@@ -4,6 +4,7 @@ using System;
 using System.Net;
 using System.Net.Http;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -21,7 +22,7 @@ namespace EventDrones1._4.Connections
 
     public class PeopleConnection
     {
-        const string SERVER = "http://events-server.example";
+        const string SERVER = "https://events-server.example";
 
         public Dictionary<string,string> ErrorList;
         public List<Person> peoplePosition;
@@ -62,7 +63,7 @@ namespace EventDrones1._4.Connections
                     {
                         Person p = new Person();
                         p.address = ((JValue)j.SelectToken("address")).Value.ToString();
-                        p.position = new Position( Convert.ToDouble(((JValue)j.SelectToken("latitude")).Value.ToString().Replace(".",",")),Convert.ToDouble(((JValue)j.SelectToken("longitude")).Value.ToString().Replace(".", ",")));
+                        p.position = new Position( Convert.ToDouble(((JValue)j.SelectToken("latitude")).Value, CultureInfo.InvariantCulture),Convert.ToDouble(((JValue)j.SelectToken("longitude")).Value, CultureInfo.InvariantCulture));
                         peoplePosition.Add(p);
                     }
 

@@ -13,7 +13,7 @@ namespace EventDrones1._4.Connections
 {
     class RegistrationConnection
     {
-        const string SERVER = "http://events-server.example";
+        const string SERVER = "https://events-server.example";
 
         string email, password, name, surname, address, phone, prefix;
 

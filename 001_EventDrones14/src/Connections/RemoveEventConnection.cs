@@ -13,7 +13,7 @@ namespace EventDrones1._4.Connections
 {
     class RemoveEventConnection
     {
-        const string SERVER = "http://events-server.example";
+        const string SERVER = "https://events-server.example";
 
         string auth, eventAuth;
 

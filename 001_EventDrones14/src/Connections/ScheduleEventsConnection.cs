@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -14,7 +15,7 @@ namespace EventDrones1._4.Connections
 {
     class ScheduleEventsConnection
     {
-        const string SERVER = "http://events-server.example";
+        const string SERVER = "https://events-server.example";
 
         string auth;
         DateTime begin;
@@ -77,8 +78,8 @@ namespace EventDrones1._4.Connections
                             DateTime begin = Convert.ToDateTime(JObject.Parse(eventDetails.ToString()).Property("begin").Value.ToString());
                             DateTime end = Convert.ToDateTime(JObject.Parse(eventDetails.ToString()).Property("end").Value.ToString());
                             string place = JObject.Parse(eventDetails.ToString()).Property("address").Value.ToString();
-                            double latitude = Convert.ToDouble(JObject.Parse(eventDetails.ToString()).Property("latitude").Value.ToString().Replace(".", ","));
-                            double longitude = Convert.ToDouble(JObject.Parse(eventDetails.ToString()).Property("longitude").Value.ToString().Replace(".", ","));
+                            double latitude = Convert.ToDouble(JObject.Parse(eventDetails.ToString()).Property("latitude").Value, CultureInfo.InvariantCulture);
+                            double longitude = Convert.ToDouble(JObject.Parse(eventDetails.ToString()).Property("longitude").Value, CultureInfo.InvariantCulture);
                             int official = Convert.ToInt32(JObject.Parse(eventDetails.ToString()).Property("official").Value.ToString());
                             string club_name = JObject.Parse(eventDetails.ToString()).Property("club_name").Value.ToString();
                             int user_limit = Convert.ToInt32(JObject.Parse(eventDetails.ToString()).Property("user_limit").Value.ToString());
