@@ -44,7 +44,7 @@ namespace EventDrones14.Tests
         }
 
         [Fact]
-        public void AdminFormRefusesMismatchedAndUnknownEmailsAndStaysOpen()
+        public void AdminFormRefusesMismatchedAndUnknownEmailsAndStaysOpenWhenTheServerIsDown()
         {
             using (var phone = new TestPhone())
             {
@@ -60,6 +60,12 @@ namespace EventDrones14.Tests
                 Assert.Contains("[alert] Field Error: Wrong Email", screen);
                 phone.Do("back", "tap LogoutButton");
                 Assert.Contains("TabLayout", phone.Do("type Email anna@example.com", "type Password Passw0rd1", "tap LoginButton"));
+
+                phone.Do("tab 2", "tap LogoutButton", "type Email " + TestPhone.RootEmail, "type Password " + TestPhone.RootPassword, "tap LoginButton", "tab 2");
+                phone.ServerDown();
+                screen = Apply(phone, "DeactivateButton", "anna@example.com", "anna@example.com");
+                Assert.StartsWith("== AdminForm ==", screen);
+                Assert.Contains("[alert] Error: Connection error. Please try again.", screen);
             }
         }
     }

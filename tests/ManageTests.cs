@@ -112,6 +112,9 @@ namespace EventDrones14.Tests
                 Assert.Contains("ClubName (EditTextToRender): \"Evening Fly\"", page);
                 Assert.Contains("Begin (DatePicker): " + Day(4), page);
                 Assert.Contains("UserLimit (EditTextToRender): \"8\"", page);
+                page = phone.Do("type DroneLimit many", "tap Update");
+                Assert.Contains("[alert] Field error: Invalid user or drone limit.\nPlease type a number. [Yes]", page);
+                Assert.Contains("> SingleEventManage ==", page);
             }
         }
 
@@ -185,6 +188,8 @@ namespace EventDrones14.Tests
                 phone.User("pre@events.example", "pre");
                 phone.LogIn("pre@events.example", "Passw0rd1");
                 phone.Do("tab 2", "tap AddEventButton", "type Address Via Po 10", "type City Torino", "type Nation Italia", "time BeginTime 10:00", "time EndTime 12:00");
+                Assert.Contains("[alert] Field error: Invalid user or drone limit.\nPlease type a number. [Yes]", phone.Do("type UserLimit ten", "tap Create event"));
+                phone.Do("type UserLimit 10");
                 Assert.Contains("[alert] Field error: The event must begin tomorrow or later\nInvalid start date.\nEvent must start at least tomorrow [Yes]",
                     phone.Do("tap Create event"));
                 Assert.Contains("[alert] Field error: The event must end after it begins\n Invalid period.\n Event ends before it begins. [Yes]",

@@ -47,7 +47,7 @@ namespace EventDrones1._4
 				this.Pins.Add (temp);
 			}
 			list.BindingContext = copia;
-			chosenEvent = (list.BindingContext as ObservableCollection<Event>) [pos];
+			chosenEvent = (list.BindingContext as ObservableCollection<Event>) [0];
 			list.ScrollTo (chosenEvent, Xamarin.Forms.ScrollToPosition.MakeVisible, true);
 		}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using EventDrones1._4.Page;
@@ -21,7 +22,7 @@ namespace EventDrones1._4.Model
 
         public static string GetJsonInfo()
         {
-            return "name="+Name+"&surname="+Surname+"&email="+Email+"&password="+Password+"&address="+Address+"&phone="+Phone;
+            return "name="+WebUtility.UrlEncode(Name)+"&surname="+WebUtility.UrlEncode(Surname)+"&email="+WebUtility.UrlEncode(Email)+"&password="+WebUtility.UrlEncode(Password)+"&address="+WebUtility.UrlEncode(Address)+"&phone="+WebUtility.UrlEncode(Phone);
         }
     }
 

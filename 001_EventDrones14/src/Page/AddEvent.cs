@@ -105,7 +105,7 @@ namespace EventDrones1._4.Page
             if (pdf == null)
                 return;
 
-            if(!Path.GetExtension(pdf.FileName).Equals(".pdf")){
+            if(!Path.GetExtension(pdf.FileName).Equals(".pdf", StringComparison.OrdinalIgnoreCase)){
                 pdf = null;
                 PdfButton.Text = "Rules pdf";  
                 await DisplayAlert("Not a pdf", "File selected not a pdf.\nPlease select a pdf", "Ok");
@@ -135,7 +135,17 @@ namespace EventDrones1._4.Page
         {
             this.IsBusy = true;
 
-            bool myResult = await Check();
+            bool myResult;
+            try
+            {
+                myResult = await Check();
+            }
+            catch (FormatException)
+            {
+                this.IsBusy = false;
+                await DisplayAlert("Field error", "Invalid user or drone limit.\nPlease type a number.", "Yes");
+                return;
+            }
 
             if (!myResult)
                 this.IsBusy = false;

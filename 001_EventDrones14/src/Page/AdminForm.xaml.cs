@@ -78,6 +78,8 @@ namespace EventDrones1._4.Page
                     await DisplayAlert("Field Error","Wrong Email", "Ok");
                     return;
                 }
+                await DisplayAlert("Error", "Connection error. Please try again.", "Ok");
+                return;
             }
 
                 await Navigation.PopModalAsync();

@@ -113,6 +113,7 @@ namespace EventDrones1._4.Page
                 lista = new ObservableCollection<Event>();
                 EventList.BindingContext = lista;
             }
+            EventListWin.BindingContext = lista;
             IsBusy = false;
             OnPropertyChanged("IsBusy");
         }

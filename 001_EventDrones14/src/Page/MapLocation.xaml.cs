@@ -64,6 +64,8 @@ namespace EventDrones1._4.Page
         }
         async public void mapDone()
         {
+            if (map == null)
+                return;
             MapLastLocation.lastPosition = map.lastPosition;   
             await Navigation.PopAsync();
         }

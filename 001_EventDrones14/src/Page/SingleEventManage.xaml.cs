@@ -39,7 +39,7 @@ namespace EventDrones1._4.Page
 			picker = DependencyService.Get<IGalleryImageService>();
 			ProfileImage.GestureRecognizers.Add(new TapGestureRecognizer(sender => SelectPhoto()));
 			if (!selectedEvent.imageUri.Equals(""))
-				new Task(getImg).Start();
+				new Task(getImg).Start(TaskScheduler.FromCurrentSynchronizationContext());
 		}
 
 		public async void getImg()
@@ -82,7 +82,7 @@ namespace EventDrones1._4.Page
 				PdfButton.Text = "Rules pdf";
 				return;
 			}
-			if (!Path.GetExtension(pdf.FileName).Equals(".pdf"))
+			if (!Path.GetExtension(pdf.FileName).Equals(".pdf", StringComparison.OrdinalIgnoreCase))
 			{
 				pdf = null;
 				PdfButton.Text = "Rules pdf";
@@ -103,19 +103,29 @@ namespace EventDrones1._4.Page
 				await Navigation.PopAsync();
 			else
 			{
-				if (updateEventConnection == null || updateEventConnection.ErrorsList == null)
+				if (removeEventConnection == null || removeEventConnection.ErrorsList == null)
 					await DisplayAlert("Error", "Connection error. Please try again.", "Yes");
-				else if (updateEventConnection.ErrorsList.ContainsKey("auth"))
-					await DisplayAlert("Error", updateEventConnection.ErrorsList["auth"], "Yes");
-				else if (updateEventConnection.ErrorsList.ContainsKey("event_auth"))
-					await DisplayAlert("Error", updateEventConnection.ErrorsList["event_auth"], "Yes");
+				else if (removeEventConnection.ErrorsList.ContainsKey("auth"))
+					await DisplayAlert("Error", removeEventConnection.ErrorsList["auth"], "Yes");
+				else if (removeEventConnection.ErrorsList.ContainsKey("event_auth"))
+					await DisplayAlert("Error", removeEventConnection.ErrorsList["event_auth"], "Yes");
 			}
 		}
 
 		public async void UpdateEvent(object sender, EventArgs e)
 		{
 			IsBusy = true;
-			bool test = await Check();
+			bool test;
+			try
+			{
+				test = await Check();
+			}
+			catch (FormatException)
+			{
+				IsBusy = false;
+				await DisplayAlert("Field error", "Invalid user or drone limit.\nPlease type a number.", "Yes");
+				return;
+			}
 			IsBusy = false;
 			if (test)
 				await Navigation.PopAsync();

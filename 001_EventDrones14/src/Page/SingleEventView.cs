@@ -65,7 +65,7 @@ namespace EventDrones1._4.Page
             else
             {
                 Task getImage = new Task(getImg);
-                getImage.Start();
+                getImage.Start(TaskScheduler.FromCurrentSynchronizationContext());
             }
 
             ParticipateButton.Clicked += async (object sender, EventArgs args) =>
