@@ -15,7 +15,7 @@ namespace EventDrones1._4.Droid
 			get {
 				if (eventi != null)
 					return eventi.Count;
-				return -1;
+				return 0;
 			}
 		}
 

@@ -18,7 +18,7 @@ namespace EventDrones1._4.Droid
 			get {
 				if (eventi != null)
 					return eventi.Count;
-				return -1;
+				return 0;
 			}
 		}
 
@@ -53,7 +53,9 @@ namespace EventDrones1._4.Droid
 			view.FindViewById<TextView> (2131361920).Text = item.Address;
 			view.FindViewById<TextView> (2131361918).Text = item.Begin.ToString ("yyyy-MM-dd HH:mm");
 
-			views.Add (view);
+			while (views.Count <= position)
+				views.Add (null);
+			views [position] = view;
 
 			return view;
 
@@ -66,10 +68,11 @@ namespace EventDrones1._4.Droid
 		public override Java.Lang.Object GetItem (int position)
 		{ 
 			foreach (View view in this.views) {
-				view.SetBackgroundColor (Color.White);
+				if (view != null)
+					view.SetBackgroundColor (Color.White);
 			}
 
-			return views [position + 1];
+			return views [position];
 		}
 	}
 }

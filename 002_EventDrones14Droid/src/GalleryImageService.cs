@@ -67,12 +67,13 @@ namespace EventDrones1._4.Droid
 				{
 					var source = ImageSource.FromStream (() => Xamarin.Forms.Forms.Context.ContentResolver.OpenInputStream (uri));
 					//widok miniaturki z obrazkiem
-					using (var os = new FileStream (filePath, FileMode.Create)) {
-						var bitmap = Android.Graphics.BitmapFactory.DecodeStream (Xamarin.Forms.Forms.Context.ContentResolver.OpenInputStream (uri));
+					using (var os = new FileStream (filePath, FileMode.Create))
+					using (var input = Xamarin.Forms.Forms.Context.ContentResolver.OpenInputStream (uri)) {
+						var bitmap = Android.Graphics.BitmapFactory.DecodeStream (input);
 						try{
 							bitmap.Compress (Android.Graphics.Bitmap.CompressFormat.Png, 100, os);
 						}catch(Exception){
-						
+							return;
 						}
 					}
 

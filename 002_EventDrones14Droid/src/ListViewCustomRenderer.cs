@@ -38,7 +38,7 @@ namespace EventDrones1._4.Droid
 
 					if(pinScrolling)
 						scrolling(position);
-					pinScrolling = false;
+					elem.pinScrolling = false;
 					});
 
 			}

@@ -314,7 +314,6 @@ namespace Android.Graphics
             using (var copy = new MemoryStream())
             {
                 stream.CopyTo(copy);
-                stream.Dispose();
                 return new Bitmap(copy.ToArray());
             }
         }
