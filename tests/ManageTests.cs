@@ -197,6 +197,8 @@ namespace EventDrones14.Tests
                 string screen = phone.Do("time EndTime 11:00", "tap ProfileImage", Picture(phone, 1100000), "tap Create event");
                 Assert.Contains("[alert] Field error: The image is larger than 1 MB\nImage too big, max 1MB [Yes]", screen);
                 Assert.Contains("> AddEvent ==", screen);
+                phone.ServerDown();
+                Assert.Contains("[alert] Error: Connection error. Please try again. [Yes]", phone.Do("tap Create event"));
             }
         }
 

@@ -168,7 +168,16 @@ namespace EventDrones1._4.Connections
           }
 
 
-        WebResponse response = await request.GetResponseAsync();
+        WebResponse response;
+        try
+          {
+          response = await request.GetResponseAsync();
+          }
+        catch (WebException e)
+          {
+          ResultContent = "";
+          return AnalizeResponse(ResultContent);
+          }
         using (response)
           {
           using (StreamReader reader = new StreamReader(response.GetResponseStream()))

@@ -82,6 +82,10 @@ namespace EventDrones1._4.Connections
               {
               ResultContent = "";
               }
+            finally
+              {
+              client.Dispose();
+              }
 
 
 

@@ -72,9 +72,11 @@ namespace EventDrones1._4.Connections
             try
               {
               // Clien coonection and postion
-              var httpClient = new HttpClient();
-              var requestResult = await httpClient.PostAsync(server + pages[mode], new StringContent(text, Encoding.UTF8, "application/x-www-form-urlencoded"));
-              responseMessage = await requestResult.Content.ReadAsStringAsync(); // In case connection fails lets controole this excepctio
+              using (var httpClient = new HttpClient())
+                {
+                var requestResult = await httpClient.PostAsync(server + pages[mode], new StringContent(text, Encoding.UTF8, "application/x-www-form-urlencoded"));
+                responseMessage = await requestResult.Content.ReadAsStringAsync(); // In case connection fails lets controole this excepctio
+                }
               }
             catch
               {

@@ -107,9 +107,11 @@ namespace EventDrones1._4.Connections
       try
         {
         // Clien coonection and postion
-        var httpClient = new HttpClient();
-        var requestResult = await httpClient.PostAsync(server + dic[mode], new StringContent(text.ToString(), Encoding.UTF8, "application/x-www-form-urlencoded"));
-        resultContent = await requestResult.Content.ReadAsStringAsync(); // In case connection fails lets controole this excepctio
+        using (var httpClient = new HttpClient())
+          {
+          var requestResult = await httpClient.PostAsync(server + dic[mode], new StringContent(text.ToString(), Encoding.UTF8, "application/x-www-form-urlencoded"));
+          resultContent = await requestResult.Content.ReadAsStringAsync(); // In case connection fails lets controole this excepctio
+          }
         }
       catch (Exception e)
         {

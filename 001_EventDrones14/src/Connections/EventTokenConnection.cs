@@ -63,6 +63,10 @@ namespace EventDrones1._4.Connections
         {
         ResultContent = "";
         }
+      finally
+        {
+        httpClient.Dispose();
+        }
 
       return AnalizeResponse(ResultContent);
       }

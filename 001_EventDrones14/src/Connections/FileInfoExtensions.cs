@@ -82,7 +82,7 @@ namespace EventDrones1._4.Connections
             }
 
           // Write the file data directly to the Stream, rather than serializing it to a string.
-          string header = string.Format(HeaderTemplate, mimeBoundary, formKey, file.FileName, mimeType);
+          string header = string.Format(HeaderTemplate, mimeBoundary, formKey, file?.FileName, mimeType);
           var headerbytes = System.Text.Encoding.UTF8.GetBytes(header);
           stream.Write(headerbytes, 0, headerbytes.Length);
           if (file != null)

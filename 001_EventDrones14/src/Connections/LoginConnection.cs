@@ -53,6 +53,10 @@ namespace EventDrones1._4.Connections
             {
                 ResultContent = "";
             }
+            finally
+            {
+                httpClient.Dispose();
+            }
 
             return AnalizeResponse(ResultContent);
         }
@@ -79,6 +83,10 @@ namespace EventDrones1._4.Connections
             catch (Exception)
             {
                 ResultContent = "";
+            }
+            finally
+            {
+                httpClient.Dispose();
             }
             return AnalizeResponse(ResultContent);
         }

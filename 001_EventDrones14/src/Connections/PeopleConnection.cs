@@ -38,8 +38,11 @@ namespace EventDrones1._4.Connections
             string resultContent;
             try
             {
-                var httpResponseMessage = await new HttpClient().PostAsync(server, new StringContent(content, Encoding.UTF8, "application/x-www-form-urlencoded"));
-                resultContent = await httpResponseMessage.Content.ReadAsStringAsync();
+                using (var httpClient = new HttpClient())
+                {
+                    var httpResponseMessage = await httpClient.PostAsync(server, new StringContent(content, Encoding.UTF8, "application/x-www-form-urlencoded"));
+                    resultContent = await httpResponseMessage.Content.ReadAsStringAsync();
+                }
             }
             catch
             {

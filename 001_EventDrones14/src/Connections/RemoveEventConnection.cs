@@ -34,14 +34,18 @@ namespace EventDrones1._4.Connections
             var content = "auth=" + WebUtility.UrlEncode(auth) + "&event_auth=" + WebUtility.UrlEncode(eventAuth);
 
             HttpClient httpClient = new HttpClient();
-            var httpResponseMessage = await httpClient.PostAsync(uri, new StringContent(content.ToString(), Encoding.UTF8, @"application/x-www-form-urlencoded"));
+            var httpResponseMessage = httpClient.PostAsync(uri, new StringContent(content.ToString(), Encoding.UTF8, @"application/x-www-form-urlencoded"));
             try
             {
-                ResultContent = httpResponseMessage.Content.ReadAsStringAsync().Result;
+                ResultContent = (await httpResponseMessage).Content.ReadAsStringAsync().Result;
             }
             catch (Exception)
             {
                 ResultContent = "";
+            }
+            finally
+            {
+                httpClient.Dispose();
             }
 
             return AnalizeResponse(ResultContent);

@@ -140,7 +140,7 @@ namespace EventDrones1._4.Connections
             request.ContentType = "multipart/form-data; boundary=" + boundary;
 
             // Write the request.
-            var requestStream = await request.GetRequestStreamAsync();
+            using (var requestStream = await request.GetRequestStreamAsync())
             {
                 // We add al the fields into a Dictionary for the connection
                 var formDataFields = new Dictionary<string, string>();
@@ -180,9 +180,19 @@ namespace EventDrones1._4.Connections
                 requestStream.Write(footer, 0, footer.Length);
             }
 
-            // A non-success HTTP status makes GetResponseAsync throw outside the try below. Only a
-            // failure while reading the body becomes an empty ResultContent.
-            using (WebResponse response = await request.GetResponseAsync())
+            // No answer, or a non-success HTTP status, makes GetResponseAsync throw: ResultContent
+            // becomes empty and the call returns false, as when reading the body fails.
+            WebResponse response;
+            try
+            {
+                response = await request.GetResponseAsync();
+            }
+            catch (WebException)
+            {
+                ResultContent = "";
+                return AnalizeResponse(ResultContent);
+            }
+            using (response)
             using (StreamReader reader = new StreamReader(response.GetResponseStream()))
             {
                 try

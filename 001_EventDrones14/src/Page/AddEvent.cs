@@ -21,6 +21,7 @@ namespace EventDrones1._4.Page
 
         private FileData pdf;
         private IGalleryImageService picker; // id 1 image for profile, id 2 image for event
+        private EventHandler<ImageSourceEventArgs> imageSelected;
         private ImageSource image;
         public AddEvent()
         {
@@ -82,7 +83,8 @@ namespace EventDrones1._4.Page
             image = null;
             try
             {
-                picker.ImageSelected += (o, imageSourceEventArgs) =>
+                picker.ImageSelected -= imageSelected;
+                picker.ImageSelected += imageSelected = (o, imageSourceEventArgs) =>
                 {
                     if(imageSourceEventArgs.ImageSource.ClassId.Equals("1"))
                         ProfileImage.Source = imageSourceEventArgs.ImageSource;

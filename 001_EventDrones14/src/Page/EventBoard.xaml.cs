@@ -219,7 +219,8 @@ namespace EventDrones1._4.Page
             {
                 await DisplayAlert(connection.ErrorList.First().Key, connection.ErrorList.First().Value, "Ok");
             }
-            MessageEditor.Text = "";
+            else
+                MessageEditor.Text = "";
         }
 
 

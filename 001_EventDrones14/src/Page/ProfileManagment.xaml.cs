@@ -9,6 +9,7 @@ namespace EventDrones1._4.Page
     public partial class ProfileManagment : ContentPage
     {
         private IGalleryImageService picker;
+        private EventHandler<ImageSourceEventArgs> imageSelected;
         ImageSource image;
         private ISaveAndLoad pictureHandler; 
 
@@ -102,7 +103,8 @@ namespace EventDrones1._4.Page
             image = null;
             try
             {
-                picker.ImageSelected += (o, imageSourceEventArgs) =>
+                picker.ImageSelected -= imageSelected;
+                picker.ImageSelected += imageSelected = (o, imageSourceEventArgs) =>
                 {
                     if (imageSourceEventArgs.ImageSource.ClassId.Equals("0"))
                     {

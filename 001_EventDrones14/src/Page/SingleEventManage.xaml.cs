@@ -16,6 +16,7 @@ namespace EventDrones1._4.Page
 		private UpdateEventConnection updateEventConnection;
 		private RemoveEventConnection  removeEventConnection;
 		private IGalleryImageService picker;
+		private EventHandler<ImageSourceEventArgs> imageSelected;
 		private ImageSource image;
 		private FileData pdf;
 
@@ -61,7 +62,8 @@ namespace EventDrones1._4.Page
 			image = null;
 			try
 			{
-				picker.ImageSelected += (s, e) =>
+				picker.ImageSelected -= imageSelected;
+				picker.ImageSelected += imageSelected = (s, e) =>
 				{
 					ProfileImage.Source = e.ImageSource;
 					image = e.ImageSource;

@@ -39,12 +39,12 @@ namespace EventDrones1._4.Page
                 await Navigation.PopAsync();
             else
             {
-                if (updateEventConnection == null || updateEventConnection.ErrorsList == null)
+                if (removeEventConnection == null || removeEventConnection.ErrorsList == null)
                     await DisplayAlert("Error", "Connection error. Please try again.", "Yes");
-                else if (updateEventConnection.ErrorsList.ContainsKey("auth"))
-                    await DisplayAlert("Error", updateEventConnection.ErrorsList["auth"], "Yes");
-                else if (updateEventConnection.ErrorsList.ContainsKey("event_auth"))
-                    await DisplayAlert("Error", updateEventConnection.ErrorsList["event_auth"], "Yes");
+                else if (removeEventConnection.ErrorsList.ContainsKey("auth"))
+                    await DisplayAlert("Error", removeEventConnection.ErrorsList["auth"], "Yes");
+                else if (removeEventConnection.ErrorsList.ContainsKey("event_auth"))
+                    await DisplayAlert("Error", removeEventConnection.ErrorsList["event_auth"], "Yes");
                 
             }
         }
