@@ -132,40 +132,39 @@ namespace EventDrones1._4.Connections
         request.Method = "POST";
         var boundary = CreateFormDataBoundary();
         request.ContentType = "multipart/form-data; boundary=" + boundary;
-        using (Stream postData = await request.GetRequestStreamAsync())
-          {
+        Stream postData = await request.GetRequestStreamAsync();
 
 
-          // Write the form contents
-          Dictionary<string, string> post = new Dictionary<string, string>();
-          post.Add("auth", auth);
-          post.Add("email", email);
-          post.Add("begin", begin.ToString("yyyy-MM-dd HH:mm:ss"));
-          post.Add("end", end.ToString("yyyy-MM-dd HH:mm:ss"));
-          post.Add("address", address);
-          post.Add("user_limit", userLimit.ToString());
-          post.Add("drone_limit", droneLimit.ToString());
-          post.Add("power", power.ToString());
-          post.Add("transmitter", transmitter.ToString());
-          post.Add("welding_platform", weldingPlatform.ToString());
-          post.Add("official", official.ToString());
-          post.Add("subscription", subscription.ToString());
-          post.Add("club_name", clubName == null ? "" : clubName);
-          post.Add("description", description == null ? "" : description);
+        // Write the form contents
+        Dictionary<string, string> post = new Dictionary<string, string>();
+        post.Add("auth", auth);
+        post.Add("email", email);
+        post.Add("begin", begin.ToString("yyyy-MM-dd HH:mm:ss"));
+        post.Add("end", end.ToString("yyyy-MM-dd HH:mm:ss"));
+        post.Add("address", address);
+        post.Add("user_limit", userLimit.ToString());
+        post.Add("drone_limit", droneLimit.ToString());
+        post.Add("power", power.ToString());
+        post.Add("transmitter", transmitter.ToString());
+        post.Add("welding_platform", weldingPlatform.ToString());
+        post.Add("official", official.ToString());
+        post.Add("subscription", subscription.ToString());
+        post.Add("club_name", clubName == null ? "" : clubName);
+        post.Add("description", description == null ? "" : description);
 
-          /// We write the message here
-          post.WriteMultipartFormData(postData, boundary);
+        /// We write the message here
+        post.WriteMultipartFormData(postData, boundary);
 
 
-          /// Here we have to insert the two files, if they exist
-          if (pdf != null)
-            pdf.WriteMultipartFormData(postData, boundary, "application/pdf", "pdf");
-          if (image != null)
-            image.WriteMultipartFormData(postData, boundary, "image/jpeg", "image");
+        /// Here we have to insert the two files, if they exist
+        if (pdf != null)
+          pdf.WriteMultipartFormData(postData, boundary, "application/pdf", "pdf");
+        if (image != null)
+          image.WriteMultipartFormData(postData, boundary, "image/jpeg", "image");
 
-          var footer = Encoding.UTF8.GetBytes("--" + boundary + "--");
-          postData.Write(footer, 0, footer.Length);
-          }
+        var footer = Encoding.UTF8.GetBytes("--" + boundary + "--");
+        postData.Write(footer, 0, footer.Length);
+        postData.Dispose();
 
 
         WebResponse response;
