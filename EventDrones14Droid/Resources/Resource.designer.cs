@@ -1,4 +1,4 @@
-// The head's resource ids, as the Android build names them; the code uses these values.
+// The head's resource ids, as the Android build names them.
 namespace EventDrones1._4.Droid
 {
 	public partial class Resource

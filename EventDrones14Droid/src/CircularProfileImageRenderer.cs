@@ -50,7 +50,7 @@ namespace EventDrones1._4.Droid
 			base.OnElementChanged (e);
 			//check if the renderer is new
 			if (e.OldElement == null)
-				if ((int)Android.OS.Build.VERSION.SdkInt < 18)
+				if (Android.OS.Build.VERSION.SdkInt < Android.OS.BuildVersionCodes.JellyBeanMr2)
 					//in case the api level is lower than 18, we need to disable hardware acceleration for this view
 					SetLayerType (Android.Views.LayerType.Software, null);
 

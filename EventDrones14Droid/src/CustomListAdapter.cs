@@ -43,15 +43,15 @@ namespace EventDrones1._4.Droid
 
 			if (item.IsScrolled == false) {
 				
-				view = context.LayoutInflater.Inflate (2130903079, null);
+				view = context.LayoutInflater.Inflate (Resource.Layout.event_row, null);
 			} else {
-				view = context.LayoutInflater.Inflate (2130903080, null);
+				view = context.LayoutInflater.Inflate (Resource.Layout.event_row_selected, null);
 
 			}
 
-			view.FindViewById<TextView> (2131361917).Text = item.ClubName;
-			view.FindViewById<TextView> (2131361920).Text = item.Address;
-			view.FindViewById<TextView> (2131361918).Text = item.Begin.ToString ("yyyy-MM-dd HH:mm");
+			view.FindViewById<TextView> (Resource.Id.club_name).Text = item.ClubName;
+			view.FindViewById<TextView> (Resource.Id.address).Text = item.Address;
+			view.FindViewById<TextView> (Resource.Id.begin).Text = item.Begin.ToString ("yyyy-MM-dd HH:mm");
 
 			while (views.Count <= position)
 				views.Add (null);

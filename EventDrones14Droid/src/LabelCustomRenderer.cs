@@ -13,7 +13,7 @@ namespace EventDrones1._4.Droid
 
 			if (Control != null)
 			{
-				Control.SetBackgroundResource(2130903078);
+				Control.SetBackgroundResource(Resource.Drawable.label_background);
 				Control.SetTextColor (Android.Graphics.Color.Argb (255, 0, 0, 0));
 				Control.SetSingleLine (false);
 			}

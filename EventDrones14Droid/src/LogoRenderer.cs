@@ -13,7 +13,7 @@ namespace EventDrones1._4.Droid
 
 			if (Control != null)
 			{
-				Control.SetImageDrawable(Resources.GetDrawable(2130837699));
+				Control.SetImageDrawable(Resources.GetDrawable(Resource.Drawable.logo));
 				Control.Visibility = Android.Views.ViewStates.Visible;
 
 			}

@@ -15,7 +15,7 @@ namespace EventDrones1._4.Droid
 
 			if (Control != null)
 			{
-				Control.Background = Resources.GetDrawable (2130903099);
+				Control.Background = Resources.GetDrawable (Resource.Drawable.register_button);
 				Control.TextSize = 13;
 				Control.SetSingleLine (false);
 				Control.Text = Control.Text.ToUpper ();
