@@ -6,7 +6,7 @@ namespace EventDrones14.Tests
     public class AdminTests
     {
         static string Apply(TestPhone phone, string button, string email, string repeat) =>
-            phone.Do("tap " + button, "type EmailEntry " + email, "type RepeatEmailEntrt " + repeat, "tap ApplyButton");
+            phone.Do("tap " + button, "type EmailEntry " + email, "type RepeatEmailEntry " + repeat, "tap ApplyButton");
 
         [Fact]
         public void AdminFormsChangeRanksAndAccessAsTheUserSeesAtTheNextLogIn()
@@ -55,7 +55,7 @@ namespace EventDrones14.Tests
                 Assert.StartsWith("== AdminForm ==", screen);
                 Assert.Contains("BoardBar (UpBarToRender): \"Deactivate User\"", screen);
                 Assert.Contains("[alert] Email error: The two emails do not match", screen);
-                screen = phone.Do("type EmailEntry nobody@example.com", "type RepeatEmailEntrt nobody@example.com", "tap ApplyButton");
+                screen = phone.Do("type EmailEntry nobody@example.com", "type RepeatEmailEntry nobody@example.com", "tap ApplyButton");
                 Assert.StartsWith("== AdminForm ==", screen);
                 Assert.Contains("[alert] Field Error: Wrong Email", screen);
                 phone.Do("back", "tap LogoutButton");

@@ -39,7 +39,7 @@ namespace EventDrones1._4.Droid
 
 		public void SaveImage (ImageSource image, string fileName)
 		{
-			File.WriteAllBytes (PathOf (fileName), ReadAllByteS (image.AutomationId));
+			File.WriteAllBytes (PathOf (fileName), ReadAllBytes (image.AutomationId));
 		}
 
 		public ImageSource LoadImage (string fileName)
@@ -47,7 +47,7 @@ namespace EventDrones1._4.Droid
 			return ImageSource.FromFile (PathOf (fileName));
 		}
 
-		public byte[] ReadAllByteS (string path)
+		public byte[] ReadAllBytes (string path)
 		{
 			return File.ReadAllBytes (path);
 		}

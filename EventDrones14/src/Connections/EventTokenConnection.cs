@@ -41,7 +41,7 @@ namespace EventDrones1._4.Connections
       {
       this.auth = auth;
       this.eventId = eventId;
-      return await Conncection();
+      return await Connect();
       }
 
 
@@ -49,7 +49,7 @@ namespace EventDrones1._4.Connections
     /// Method to connect to the SERVER
     /// </summary>
     /// <returns></returns>
-    private async Task<bool>Conncection()
+    private async Task<bool>Connect()
       {
       string uri = "https://events-api.example" + "/api/v1/event/token/renew";
       string content = "auth=" + auth + "&event_id=" + eventId;

@@ -146,7 +146,7 @@ namespace EventDrones1._4.Connections
         if (file != null)
           {
           // Read the file content
-          byte[] fileData = DependencyService.Get<ISaveAndLoad>().ReadAllByteS(file.AutomationId);
+          byte[] fileData = DependencyService.Get<ISaveAndLoad>().ReadAllBytes(file.AutomationId);
 
           stream.Write(fileData, 0, fileData.Length);
           }

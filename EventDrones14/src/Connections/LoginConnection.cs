@@ -34,10 +34,10 @@ namespace EventDrones1._4.Connections
         public async Task<bool> Login(string auth)
         {
             this.auth = auth;
-            return await AuthConncection();
+            return await AuthConnect();
         }
 
-        async Task<bool> AuthConncection()
+        async Task<bool> AuthConnect()
         {
             var uri = SERVER + "/api/v1/user/login";
             var content = "auth=" + WebUtility.UrlEncode(auth);
@@ -65,11 +65,11 @@ namespace EventDrones1._4.Connections
         {
             this.email = email;
             this.password = password;
-            return await Conncection();
+            return await Connect();
 
         }
 
-        async Task<bool> Conncection()
+        async Task<bool> Connect()
         {
             var uri = SERVER + "/api/v1/user/login";
             var content = "email=" + WebUtility.UrlEncode(email) + "&password=" + WebUtility.UrlEncode(password);

@@ -27,6 +27,6 @@ namespace EventDrones1._4.Model
         /// <summary>
         /// Takes a path, unlike the name-based members above.
         /// </summary>
-        byte[] ReadAllByteS(string path);
+        byte[] ReadAllBytes(string path);
     }
 }

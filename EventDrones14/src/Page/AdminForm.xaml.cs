@@ -60,7 +60,7 @@ namespace EventDrones1._4.Page
         public async void PerformApply(Object sender, EventArgs args) {
             //Chiamate ai metodi di Connection
             string email1 = EmailEntry.Text == null ? "" : EmailEntry.Text;
-            string email2 = RepeatEmailEntrt.Text == null ? "" : RepeatEmailEntrt.Text;
+            string email2 = RepeatEmailEntry.Text == null ? "" : RepeatEmailEntry.Text;
 
 
             if (!email1.Equals(email2))

@@ -47,12 +47,12 @@ namespace EventDrones1._4.Page
 		{
 			if (selectedEvent.img == null)
 			{
-				selectedEvent.img = await gI(selectedEvent.imageUri);
+				selectedEvent.img = await ImageFromUri(selectedEvent.imageUri);
 			}
 			ProfileImage.Source = selectedEvent.img;
 		}
 
-		public async Task<ImageSource> gI(string uri)
+		public async Task<ImageSource> ImageFromUri(string uri)
 		{
 			return ImageSource.FromUri(new Uri(uri));
 		}

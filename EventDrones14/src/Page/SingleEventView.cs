@@ -141,11 +141,11 @@ namespace EventDrones1._4.Page
         public async void getImg()
         {
             if (selectedEvent.img == null)
-                selectedEvent.img = await gI(selectedEvent.imageUri); ;
+                selectedEvent.img = await ImageFromUri(selectedEvent.imageUri); ;
             ProfileImage.Source = selectedEvent.img;
         }
 
-        public async Task<ImageSource> gI(String uri)
+        public async Task<ImageSource> ImageFromUri(String uri)
         {
             ImageSource s = ImageSource.FromUri(new Uri(uri));
             return s;
