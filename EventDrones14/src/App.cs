@@ -38,15 +38,14 @@ namespace EventDrones1._4{
 		}
 
 		async Task<bool> AuthCheck(){
-			string savedFileName = DependencyService.Get<ISaveAndLoad> ().LoadText ("Profile.txt");
+			string savedAuth = DependencyService.Get<ISaveAndLoad> ().LoadText ("Profile.txt");
 			myLoginConnection = new LoginConnection ();
-			return await myLoginConnection.Login (savedFileName);
+			return await myLoginConnection.Login (savedAuth);
 		}
 
 		bool FileExists(){
 			try {
-				var savedFileName = DependencyService.Get<ISaveAndLoad>().FileExists("Profile.txt");
-				return savedFileName;
+				return DependencyService.Get<ISaveAndLoad>().FileExists("Profile.txt");
 			}catch(System.Exception){
 				return false;
 			}

@@ -219,12 +219,12 @@ namespace EventDrones1._4.Connections
             // Retrieving the first line of the json array file
             JToken errorNodes = obj.Property("results").Value;
             JToken line = errorNodes.First;
-            List<JProperty> sw = JObject.Parse(errorNodes.ToString()).Properties().ToList(); // list with the properties of the elemento
+            List<JProperty> results = JObject.Parse(errorNodes.ToString()).Properties().ToList(); // list with the properties of the elemento
 
             // We make the loop to read for each line the property : Name and code
             for (int n = 0; n < errorNodes.Count(); n++)
               {
-              ErrorsList.Add(sw[n].Name, JObject.Parse(line.First.ToString()).Property("description").Value.ToString());
+              ErrorsList.Add(results[n].Name, JObject.Parse(line.First.ToString()).Property("description").Value.ToString());
 
               line = line.Next;
               }

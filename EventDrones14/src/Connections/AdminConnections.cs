@@ -29,7 +29,7 @@ namespace EventDrones1._4.Connections
         private string server = "https://events-api.example";
         private string page;
         private string auth;
-        private string id;
+        private string email;
 
         //Dictionary that will contain all pages we could call
         private Dictionary<AdminMode, string> pages = new Dictionary<AdminMode, string>();
@@ -52,13 +52,13 @@ namespace EventDrones1._4.Connections
         /// Method to connecto to the server in order to make the administrator functions
         /// </summary>
         /// <param name="auth"></param>
-        /// <param name="id"></param>
+        /// <param name="email"></param>
         /// <param name="mode"></param>
         /// <returns></returns>
-        public async Task<bool> AdminFunction(string auth, string id, AdminMode mode)
+        public async Task<bool> AdminFunction(string auth, string email, AdminMode mode)
             {
             this.auth = auth;
-            this.id = id;
+            this.email = email;
             page = server + pages[mode];
 
             return await Connect();
@@ -68,8 +68,8 @@ namespace EventDrones1._4.Connections
         private async Task<bool> Connect()
             {
             string content = "auth=" + auth;
-            if (id != null)
-              content += "&email=" + System.Net.WebUtility.UrlEncode(id);
+            if (email != null)
+              content += "&email=" + System.Net.WebUtility.UrlEncode(email);
 
             var client = new System.Net.Http.HttpClient();
             var p = client.PostAsync(page, new StringContent(content.ToString(), Encoding.UTF8, "application/x-www-form-urlencoded"));
@@ -100,9 +100,9 @@ namespace EventDrones1._4.Connections
             if (ResultContent != null && ResultContent != "")
               {
               // Avalizo la informaion recibida para determinar que paso
-              JObject redes = JObject.Parse(ResultContent);
+              JObject json = JObject.Parse(ResultContent);
 
-              if ((redes.Property("status").Value.ToString()).Contains("OK"))
+              if ((json.Property("status").Value.ToString()).Contains("OK"))
                 {
                 MailError = false;
                 return true;

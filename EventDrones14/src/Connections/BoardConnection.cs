@@ -111,9 +111,9 @@ namespace EventDrones1._4.Connections
             {
             if (responseMessage != "")
               {
-              JObject redes = JObject.Parse(responseMessage);
+              JObject json = JObject.Parse(responseMessage);
 
-              if (((redes.Property("status").Value.ToString()).Equals("OK")))
+              if (((json.Property("status").Value.ToString()).Equals("OK")))
                 {
                 // Todo en orden, no hay hafe para eventBoard
                 return true;
@@ -123,7 +123,7 @@ namespace EventDrones1._4.Connections
                 // Reiniciamos la lista con errores y lo llenamos desde el archico obtenido
                 ErrorList = new Dictionary<string, string>();
                 //Get the list of every result in the results node
-                foreach (JToken item in redes.Property("results").Value.Values().ToList())
+                foreach (JToken item in json.Property("results").Value.Values().ToList())
                   {
                   ErrorList.Add((item.SelectToken("code")).ToString().Replace("_", " ").ToUpper(), (item.SelectToken("description")).ToString());
                   }
@@ -144,12 +144,12 @@ namespace EventDrones1._4.Connections
       {
       if (responseMessage != "")
         {
-        JObject redes = JObject.Parse(responseMessage);
+        JObject json = JObject.Parse(responseMessage);
 
-        if (((redes.Property("status").Value.ToString()).Equals("OK")))
+        if (((json.Property("status").Value.ToString()).Equals("OK")))
           {
           // Recogemos la lista de mensajes que ha recibido
-          JArray auxList = (JArray)redes.Property("results").First.SelectToken("event_board_read").SelectToken("board");
+          JArray auxList = (JArray)json.Property("results").First.SelectToken("event_board_read").SelectToken("board");
 
           ObservableCollection<Message> list = new ObservableCollection<Message>();
           newMessages = false;
@@ -176,7 +176,7 @@ namespace EventDrones1._4.Connections
             // Reiniciamos la lista con errores y lo llenamos desde el archico obtenido
             ErrorList = new Dictionary<string, string>();
             //Get the list of every result in the results node
-            foreach (JToken item in redes.Property("results").Value.Values().ToList())
+            foreach (JToken item in json.Property("results").Value.Values().ToList())
               {
               ErrorList.Add((item.SelectToken("code")).ToString().Replace("_", " ").ToUpper(), (item.SelectToken("description")).ToString());
               }

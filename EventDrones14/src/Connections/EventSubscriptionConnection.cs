@@ -21,7 +21,7 @@ namespace EventDrones1._4.Connections
 
 
     private string server;
-    private Dictionary<SubscriptionMode, string> dic;
+    private Dictionary<SubscriptionMode, string> pages;
 
 
     /// <summary>
@@ -46,7 +46,7 @@ namespace EventDrones1._4.Connections
       server = "https://events-api.example";
 
       // To connect to subscribe/unsubscribe
-      dic = new Dictionary<SubscriptionMode, string>
+      pages = new Dictionary<SubscriptionMode, string>
         {
           { SubscriptionMode.SUBSCRIBE, "/api/v1/event/subscribe" },
           { SubscriptionMode.UNSUBSCRIBE, "/api/v1/event/unsubscribe" },
@@ -109,7 +109,7 @@ namespace EventDrones1._4.Connections
         // Clien coonection and postion
         using (var httpClient = new HttpClient())
           {
-          var requestResult = await httpClient.PostAsync(server + dic[mode], new StringContent(text.ToString(), Encoding.UTF8, "application/x-www-form-urlencoded"));
+          var requestResult = await httpClient.PostAsync(server + pages[mode], new StringContent(text.ToString(), Encoding.UTF8, "application/x-www-form-urlencoded"));
           resultContent = await requestResult.Content.ReadAsStringAsync(); // In case connection fails lets controole this excepctio
           }
         }
@@ -130,14 +130,14 @@ namespace EventDrones1._4.Connections
       {
       if (resultContent != "")
         {
-        JObject redes = JObject.Parse(resultContent);
+        JObject json = JObject.Parse(resultContent);
 
-        if ((redes.Property("status").Value).ToString().Equals("OK"))
+        if ((json.Property("status").Value).ToString().Equals("OK"))
           {
           // If there is a mode, that means that we have to read the list of subscribers
           if (mode.Equals(SubscriptionMode.GETSUBSCRIBERS))
             {
-            JToken subscribers = redes.Property("results").First.SelectToken("subscribers");
+            JToken subscribers = json.Property("results").First.SelectToken("subscribers");
             totalSubscribers = (subscribers.SelectToken("total")).ToString();
             JArray users = (JArray)subscribers.SelectToken("users");
             Subscribers = new List<string>();
@@ -154,7 +154,7 @@ namespace EventDrones1._4.Connections
           // Reiniciamos la lista con errores y lo llenamos desde el archico obtenido
           ErrorList = new Dictionary<string, string>();
           //Get the list of every result in the results node
-          foreach (JToken item in  redes.Property("results").Value.Values().ToList())
+          foreach (JToken item in  json.Property("results").Value.Values().ToList())
             {
             ErrorList.Add((item.SelectToken("code")).ToString(), (item.SelectToken("description")).ToString());
             }

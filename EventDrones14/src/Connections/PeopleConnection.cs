@@ -26,7 +26,7 @@ namespace EventDrones1._4.Connections
 
         public Dictionary<string,string> ErrorList;
         public List<Person> peoplePosition;
-        string server = SERVER + "/api/v1/admin/user/list";
+        string uri = SERVER + "/api/v1/admin/user/list";
 
         public async Task<bool> RetrievePeople(string auth) {
             return await Connect(auth);
@@ -40,7 +40,7 @@ namespace EventDrones1._4.Connections
             {
                 using (var httpClient = new HttpClient())
                 {
-                    var httpResponseMessage = await httpClient.PostAsync(server, new StringContent(content, Encoding.UTF8, "application/x-www-form-urlencoded"));
+                    var httpResponseMessage = await httpClient.PostAsync(uri, new StringContent(content, Encoding.UTF8, "application/x-www-form-urlencoded"));
                     resultContent = await httpResponseMessage.Content.ReadAsStringAsync();
                 }
             }

@@ -20,7 +20,7 @@ namespace EventDrones1._4.Page
         private AddEventConnection myConnection;
 
         private FileData pdf;
-        private IGalleryImageService picker; // id 1 image for profile, id 2 image for event
+        private IGalleryImageService picker; // mode 0 image for profile, mode 1 image for event
         private EventHandler<ImageSourceEventArgs> imageSelected;
         private ImageSource image;
         public AddEvent()

@@ -105,11 +105,10 @@ namespace EventDrones1._4.Page
         {
             var loggedUser = EventDrones1._4.Model.User.Auth;
             var conn = new PeopleConnection();
-            var res = await conn.RetrievePeople(loggedUser);
-            var error = res;
+            var retrieved = await conn.RetrievePeople(loggedUser);
             var people = conn.peoplePosition;
 
-            if (error == false)
+            if (retrieved == false)
             {
                 await DisplayAlert(conn.ErrorList.First().Key, conn.ErrorList.First().Value, "Ok");
             }
@@ -127,7 +126,7 @@ namespace EventDrones1._4.Page
                 }
             }
 
-            return error;
+            return retrieved;
         }
 
 
@@ -254,8 +253,8 @@ namespace EventDrones1._4.Page
 
 		public void pinClicked(System.Object sender, EventArgs args)
 		{
-			var parsing = sender as Pin;
-			EventDrones1._4.Model.Event _tempEvent = (EventDrones1._4.Model.Event)parsing.BindingContext;
+			var pin = sender as Pin;
+			EventDrones1._4.Model.Event _tempEvent = (EventDrones1._4.Model.Event)pin.BindingContext;
 
 			if (_tempEvent.Official == 1)
 				this.Navigation.PushAsync (new SingleEventView (_tempEvent));

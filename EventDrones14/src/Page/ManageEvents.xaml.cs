@@ -94,9 +94,9 @@ namespace EventDrones1._4.Page
             string auth = Model.User.Auth;
             DateTime minDate = DateTime.Now;
             DateTime maxDate = minDate.AddYears(5);
-            int radio = 100000;
-            int numResult = 1;
-            Boolean result = await myConnection.GetScheduleEvent(auth, minDate, maxDate, radio, numResult, Double.NaN, Double.NaN);
+            int maxDistance = 100000;
+            int ownedOnly = 1;
+            Boolean result = await myConnection.GetScheduleEvent(auth, minDate, maxDate, maxDistance, ownedOnly, Double.NaN, Double.NaN);
             if (result == true)
             {
                 lista = new ObservableCollection<Event>(myConnection.Events);
