@@ -20,14 +20,14 @@ namespace EventDrones1._4.Droid
 
 				//Create path to clip
 				var path = new Path ();
-				path.AddCircle ((float)(Width / 2), (float)(Height / 2), shorterSide, Path.Direction.Ccw);
+				path.AddCircle (Width / 2, Height / 2, shorterSide, Path.Direction.Ccw);
 				canvas.Save ();
 				canvas.ClipPath (path);
 				var result = base.DrawChild (canvas, child, drawingTime);
 				canvas.Restore ();
 
 				path = new Path ();
-				path.AddCircle ((float)(Width / 2), (float)(Height / 2), shorterSide, Path.Direction.Ccw);
+				path.AddCircle (Width / 2, Height / 2, shorterSide, Path.Direction.Ccw);
 				Paint strokePaint = new Paint();
 				strokePaint.AntiAlias =true;
 				strokePaint.StrokeWidth =strokeWidth;

@@ -19,9 +19,6 @@ namespace EventDrones1._4.Droid
 		{
 			base.OnElementChanged (e);
 
-			//If the control is new
-			var oldElement = e.OldElement; //this will always be null for us unless Xamarin.Forms reuse the renderer
-
 			if (e.NewElement != null)
 			{
 				Control.DividerHeight = 2;

@@ -19,9 +19,6 @@ namespace EventDrones1._4.Droid
 		{
 			base.OnElementChanged (e);
 
-			//If the control is new
-			var oldElement = e.OldElement; //this will always be null for us unless Xamarin.Forms reuse the renderer
-
 			if (e.NewElement != null)
 			{
 				Control.DividerHeight = 2;
@@ -33,11 +30,8 @@ namespace EventDrones1._4.Droid
 				Control.Scroll += new System.EventHandler<Android.Widget.AbsListView.ScrollEventArgs> ((sender, args) => {
 					var elem = Element as ListViewToRender;
 
-					var pinScrolling = elem.pinScrolling;
-					var position = elem.position;
-
-					if(pinScrolling)
-						scrolling(position);
+					if(elem.pinScrolling)
+						scrolling(elem.position);
 					elem.pinScrolling = false;
 					});
 

@@ -104,7 +104,7 @@ namespace EventDrones1._4.Connections
                        "&description=" + description;
 
         var httpClient = new System.Net.Http.HttpClient();
-        var result = httpClient.PostAsync(uri, new System.Net.Http.StringContent(content.ToString(), Encoding.UTF8, "application/x-www-form-urlencoded"));
+        var result = httpClient.PostAsync(uri, new System.Net.Http.StringContent(content, Encoding.UTF8, "application/x-www-form-urlencoded"));
 
         try
           {

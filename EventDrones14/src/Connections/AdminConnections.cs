@@ -72,7 +72,7 @@ namespace EventDrones1._4.Connections
               content += "&email=" + System.Net.WebUtility.UrlEncode(email);
 
             var client = new System.Net.Http.HttpClient();
-            var p = client.PostAsync(page, new StringContent(content.ToString(), Encoding.UTF8, "application/x-www-form-urlencoded"));
+            var p = client.PostAsync(page, new StringContent(content, Encoding.UTF8, "application/x-www-form-urlencoded"));
 
             try
               {

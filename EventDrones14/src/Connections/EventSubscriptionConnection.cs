@@ -109,7 +109,7 @@ namespace EventDrones1._4.Connections
         // Clien coonection and postion
         using (var httpClient = new HttpClient())
           {
-          var requestResult = await httpClient.PostAsync(server + pages[mode], new StringContent(text.ToString(), Encoding.UTF8, "application/x-www-form-urlencoded"));
+          var requestResult = await httpClient.PostAsync(server + pages[mode], new StringContent(text, Encoding.UTF8, "application/x-www-form-urlencoded"));
           resultContent = await requestResult.Content.ReadAsStringAsync(); // In case connection fails lets controole this excepctio
           }
         }

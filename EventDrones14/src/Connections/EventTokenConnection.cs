@@ -54,7 +54,7 @@ namespace EventDrones1._4.Connections
       string uri = "https://events-api.example" + "/api/v1/event/token/renew";
       string content = "auth=" + auth + "&event_id=" + eventId;
       var httpClient = new System.Net.Http.HttpClient();
-      var result = httpClient.PostAsync(uri, new StringContent(content.ToString(), Encoding.UTF8, "application/x-www-form-urlencoded"));
+      var result = httpClient.PostAsync(uri, new StringContent(content, Encoding.UTF8, "application/x-www-form-urlencoded"));
       try
 			{
        ResultContent = await (await result).Content.ReadAsStringAsync();

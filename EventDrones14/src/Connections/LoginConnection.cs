@@ -43,7 +43,7 @@ namespace EventDrones1._4.Connections
             var content = "auth=" + WebUtility.UrlEncode(auth);
 
             HttpClient httpClient = new HttpClient();
-            var httpResponseMessage = httpClient.PostAsync(uri, new StringContent(content.ToString(), Encoding.UTF8, @"application/x-www-form-urlencoded"));
+            var httpResponseMessage = httpClient.PostAsync(uri, new StringContent(content, Encoding.UTF8, @"application/x-www-form-urlencoded"));
             try
             {
                 var response = await httpResponseMessage;
@@ -77,7 +77,7 @@ namespace EventDrones1._4.Connections
             HttpClient httpClient = new HttpClient();
             try
             {
-                var httpResponseMessage = await httpClient.PostAsync(uri, new StringContent(content.ToString(), Encoding.UTF8, @"application/x-www-form-urlencoded"));
+                var httpResponseMessage = await httpClient.PostAsync(uri, new StringContent(content, Encoding.UTF8, @"application/x-www-form-urlencoded"));
                 ResultContent = httpResponseMessage.Content.ReadAsStringAsync().Result;
             }
             catch (Exception)
@@ -100,15 +100,15 @@ namespace EventDrones1._4.Connections
                     var userDetails = JObject.Parse(JObject.Parse(resultContent).Property("results").Value.ToString()).Property("user_data").Value.ToString();
                     var userAuth = JObject.Parse(JObject.Parse(resultContent).Property("results").Value.ToString()).Property("authentication").Value.ToString();
 
-                    Auth = JObject.Parse(userAuth.ToString()).Property("auth").Value.ToString();
-                    Name = JObject.Parse(userDetails.ToString()).Property("name").Value.ToString();
-                    Surname = JObject.Parse(userDetails.ToString()).Property("surname").Value.ToString();
-                    Email = JObject.Parse(userDetails.ToString()).Property("email").Value.ToString();
-                    Address = JObject.Parse(userDetails.ToString()).Property("address").Value.ToString();
-                    Phone = JObject.Parse(userDetails.ToString()).Property("phone").Value.ToString();
-                    Rank = JObject.Parse(userDetails.ToString()).Property("rank").Value.ToString();
-                    Phone = WebUtility.UrlDecode(JObject.Parse(userDetails.ToString()).Property("prefix").Value.ToString()) + Phone;
-                    Uuid = WebUtility.UrlDecode(JObject.Parse(userDetails.ToString()).Property("uuid").Value.ToString());
+                    Auth = JObject.Parse(userAuth).Property("auth").Value.ToString();
+                    Name = JObject.Parse(userDetails).Property("name").Value.ToString();
+                    Surname = JObject.Parse(userDetails).Property("surname").Value.ToString();
+                    Email = JObject.Parse(userDetails).Property("email").Value.ToString();
+                    Address = JObject.Parse(userDetails).Property("address").Value.ToString();
+                    Phone = JObject.Parse(userDetails).Property("phone").Value.ToString();
+                    Rank = JObject.Parse(userDetails).Property("rank").Value.ToString();
+                    Phone = WebUtility.UrlDecode(JObject.Parse(userDetails).Property("prefix").Value.ToString()) + Phone;
+                    Uuid = WebUtility.UrlDecode(JObject.Parse(userDetails).Property("uuid").Value.ToString());
 
                     return true;
                 }

@@ -43,7 +43,7 @@ namespace EventDrones1._4.Connections
             HttpClient httpClient = new HttpClient();
             try
             {
-                var httpResponseMessage = await httpClient.PostAsync(uri, new StringContent(content.ToString(), Encoding.UTF8, @"application/x-www-form-urlencoded"));
+                var httpResponseMessage = await httpClient.PostAsync(uri, new StringContent(content, Encoding.UTF8, @"application/x-www-form-urlencoded"));
                 ResultContent = httpResponseMessage.Content.ReadAsStringAsync().Result;
             }
             catch (Exception)
@@ -67,9 +67,9 @@ namespace EventDrones1._4.Connections
                 if (((string)JObject.Parse(resultContent).Property("status").Value).Contains("OK"))
                 {
                     var address = JObject.Parse(JObject.Parse(resultContent).Property("results").Value.ToString()).Property("address").Value.ToString();
-                    Address.Add("Address", JObject.Parse(address.ToString()).Property("formatted_address").Value.ToString());
-                    Address.Add("Latitude", JObject.Parse(address.ToString()).Property("latitude").Value.ToString());
-                    Address.Add("Longitude", JObject.Parse(address.ToString()).Property("longitude").Value.ToString());
+                    Address.Add("Address", JObject.Parse(address).Property("formatted_address").Value.ToString());
+                    Address.Add("Latitude", JObject.Parse(address).Property("latitude").Value.ToString());
+                    Address.Add("Longitude", JObject.Parse(address).Property("longitude").Value.ToString());
                     return true;
                 }
                 else

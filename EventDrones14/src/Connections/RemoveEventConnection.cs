@@ -34,7 +34,7 @@ namespace EventDrones1._4.Connections
             var content = "auth=" + WebUtility.UrlEncode(auth) + "&event_auth=" + WebUtility.UrlEncode(eventAuth);
 
             HttpClient httpClient = new HttpClient();
-            var httpResponseMessage = httpClient.PostAsync(uri, new StringContent(content.ToString(), Encoding.UTF8, @"application/x-www-form-urlencoded"));
+            var httpResponseMessage = httpClient.PostAsync(uri, new StringContent(content, Encoding.UTF8, @"application/x-www-form-urlencoded"));
             try
             {
                 ResultContent = (await httpResponseMessage).Content.ReadAsStringAsync().Result;

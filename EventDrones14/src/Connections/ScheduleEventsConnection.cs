@@ -50,7 +50,7 @@ namespace EventDrones1._4.Connections
             HttpClient httpClient = new HttpClient();
             try
             {
-                var httpResponseMessage = await httpClient.PostAsync(uri, new StringContent(content.ToString(), Encoding.UTF8, @"application/x-www-form-urlencoded"));
+                var httpResponseMessage = await httpClient.PostAsync(uri, new StringContent(content, Encoding.UTF8, @"application/x-www-form-urlencoded"));
                 ResultContent = httpResponseMessage.Content.ReadAsStringAsync().Result;
             }
             catch (Exception)
@@ -75,9 +75,8 @@ namespace EventDrones1._4.Connections
                     {
                         Events = new List<Event>();
                         var eventResults = JObject.Parse(resultContent).Property("results").Value;
-                        foreach (var json in JObject.Parse(eventResults.ToString()).Property("events").Value.Values<JToken>().ToList())
+                        foreach (var eventDetails in JObject.Parse(eventResults.ToString()).Property("events").Value.Values<JToken>().ToList())
                         {
-                            var eventDetails = json;
                             string event_id = JObject.Parse(eventDetails.ToString()).Property("event_id").Value.ToString();
                             DateTime begin = Convert.ToDateTime(JObject.Parse(eventDetails.ToString()).Property("begin").Value.ToString());
                             DateTime end = Convert.ToDateTime(JObject.Parse(eventDetails.ToString()).Property("end").Value.ToString());

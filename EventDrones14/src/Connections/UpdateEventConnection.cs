@@ -197,8 +197,7 @@ namespace EventDrones1._4.Connections
             {
                 try
                 {
-                    string contentResponse = await reader.ReadToEndAsync();
-                    ResultContent = contentResponse;
+                    ResultContent = await reader.ReadToEndAsync();
 
                 }
                 catch (Exception)

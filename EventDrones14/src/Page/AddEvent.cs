@@ -202,11 +202,9 @@ namespace EventDrones1._4.Page
         {
             string _email = Email.Text.Replace(" ", "");
 
-            DateTime _begin = Begin.Date;
-            _begin = new DateTime(Begin.Date.Year, Begin.Date.Month, Begin.Date.Day, BeginTime.Time.Hours, BeginTime.Time.Minutes, BeginTime.Time.Seconds);
+            DateTime _begin = new DateTime(Begin.Date.Year, Begin.Date.Month, Begin.Date.Day, BeginTime.Time.Hours, BeginTime.Time.Minutes, BeginTime.Time.Seconds);
 
-            DateTime _end = End.Date;
-            _end = new DateTime(End.Date.Year, End.Date.Month, End.Date.Day, EndTime.Time.Hours, EndTime.Time.Minutes, EndTime.Time.Seconds);
+            DateTime _end = new DateTime(End.Date.Year, End.Date.Month, End.Date.Day, EndTime.Time.Hours, EndTime.Time.Minutes, EndTime.Time.Seconds);
 
             string _address = Address.Text;
             string _city = City.Text;
@@ -226,10 +224,9 @@ namespace EventDrones1._4.Page
 
             if (ReverseButton.IsVisible)
             {
-                bool value =  await myConnection.AddEvent(User.Auth, _email, _begin, _end, MapLastLocation.lastPosition.Latitude.ToString().Replace(",", ".") + "," + MapLastLocation.lastPosition.Longitude.ToString().Replace(",","."),
+                return await myConnection.AddEvent(User.Auth, _email, _begin, _end, MapLastLocation.lastPosition.Latitude.ToString().Replace(",", ".") + "," + MapLastLocation.lastPosition.Longitude.ToString().Replace(",","."),
                                  _userLimit, _droneLimit, _power, _transmitter, _weldingPlatform, _official,
                                  _subscription, _clubName, _description, pdf, image);
-                return value;
             }
 
             return  await myConnection.AddEvent(User.Auth, _email, _begin, _end, _address + "," + _city + "," + _nation,

@@ -219,7 +219,7 @@ namespace EventDrones1._4.Page
 
 					temp.Position = new Position(lista[i].Latitude, lista[i].Longitude);
 					temp.Address = lista[i].Address;
-					temp.Label = i.ToString() + "";
+					temp.Label = i.ToString();
 					map.Pins.Add (temp);
 
 				}

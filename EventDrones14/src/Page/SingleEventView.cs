@@ -64,8 +64,7 @@ namespace EventDrones1._4.Page
             }
             else
             {
-                Task getImage = new Task(getImg);
-                getImage.Start(TaskScheduler.FromCurrentSynchronizationContext());
+                new Task(getImg).Start(TaskScheduler.FromCurrentSynchronizationContext());
             }
 
             ParticipateButton.Clicked += async (object sender, EventArgs args) =>
@@ -141,14 +140,13 @@ namespace EventDrones1._4.Page
         public async void getImg()
         {
             if (selectedEvent.img == null)
-                selectedEvent.img = await ImageFromUri(selectedEvent.imageUri); ;
+                selectedEvent.img = await ImageFromUri(selectedEvent.imageUri);
             ProfileImage.Source = selectedEvent.img;
         }
 
         public async Task<ImageSource> ImageFromUri(String uri)
         {
-            ImageSource s = ImageSource.FromUri(new Uri(uri));
-            return s;
+            return ImageSource.FromUri(new Uri(uri));
         }
 
         public async void OpenPdf()

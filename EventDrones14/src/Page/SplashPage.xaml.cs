@@ -58,8 +58,7 @@ namespace EventDrones1._4.Page
         {
             string auth = DependencyService.Get<ISaveAndLoad>().LoadText("Profile.txt");
             myLoginConnection = new LoginConnection();
-            var success = await myLoginConnection.Login(auth);
-            return success;
+            return await myLoginConnection.Login(auth);
         }
 
         private bool FileExists()

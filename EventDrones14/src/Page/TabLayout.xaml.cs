@@ -6,9 +6,9 @@ namespace EventDrones1._4.Page
     {
         public TabLayout()
         {
-            PeopleMap myPeopleMap = new PeopleMap { Title = "People", Icon = (FileImageSource)"map.png" };
-            EventView myEventView = new EventView { Title = "Events", Icon = (FileImageSource)"events.png" };
-            ProfileManagment myProfile = new ProfileManagment { Title = "Profile", Icon = (FileImageSource)"profile.png" };
+            PeopleMap myPeopleMap = new PeopleMap { Title = "People", Icon = "map.png" };
+            EventView myEventView = new EventView { Title = "Events", Icon = "events.png" };
+            ProfileManagment myProfile = new ProfileManagment { Title = "Profile", Icon = "profile.png" };
             ManageEvents myManageEvent = new ManageEvents { Title = "Manage" };
   
             Children.Add(myPeopleMap);
