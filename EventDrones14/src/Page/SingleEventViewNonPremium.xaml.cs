@@ -8,46 +8,10 @@ using EventDrones1._4.Connections;
 
 namespace EventDrones1._4.Page
 {
-    public class SingleEventViewNonPremium : ContentPage
+    public partial class SingleEventViewNonPremium : ContentPage
     {
         private Model.Event selectedEvent;
 
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        StackLayout Root;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        EventDrones1._4.LogoToRender Logo;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        StackLayout MapLayout;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        StackLayout ButtonsLayout;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        RegisterButtonToRender opNav;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        RegisterButtonToRender ShareButton;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        Map EventViewMap;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        EventDrones1._4.EditTextToRender ClubName;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        EventDrones1._4.EditTextToRender Address;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        EventDrones1._4.EditTextToRender Begin;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        EventDrones1._4.EditTextToRender End;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        StackLayout CurrentUsersStack;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        ActivityIndicator Wheel;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        EventDrones1._4.EditTextToRender CurrentUsers;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        Button SeeButton;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        EventDrones1._4.RegisterButtonToRender ParticipateButton;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        EventDrones1._4.RegisterButtonToRender RemPartButton;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        EventDrones1._4.RegisterButtonToRender BoardButton;
        
         public SingleEventViewNonPremium(Model.Event selectedEvent)
         {
@@ -179,29 +143,5 @@ namespace EventDrones1._4.Page
             this.ClubName.Text = selectedEvent.ClubName;
         }
        
-
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private void InitializeComponent()
-        {
-            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(SingleEventViewNonPremium));
-            Root = this.FindByName<StackLayout>("Root");
-            Logo = this.FindByName<EventDrones1._4.LogoToRender>("Logo");
-            MapLayout = this.FindByName<StackLayout>("MapLayout");
-            ButtonsLayout = this.FindByName<StackLayout>("ButtonsLayout");
-            opNav = this.FindByName<EventDrones1._4.RegisterButtonToRender>("opNav");
-            ShareButton = this.FindByName<EventDrones1._4.RegisterButtonToRender>("ShareButton");
-            EventViewMap = this.FindByName<Map>("EventViewMap");
-            ClubName = this.FindByName<EventDrones1._4.EditTextToRender>("ClubName");
-            Address = this.FindByName<EventDrones1._4.EditTextToRender>("Address");
-            Begin = this.FindByName<EventDrones1._4.EditTextToRender>("Begin");
-            End = this.FindByName<EventDrones1._4.EditTextToRender>("End");
-            CurrentUsersStack = this.FindByName<StackLayout>("CurrentUsersStack");
-            Wheel = this.FindByName<ActivityIndicator>("Wheel");
-            CurrentUsers = this.FindByName<EventDrones1._4.EditTextToRender>("CurrentUsers");
-            SeeButton = this.FindByName<Button>("SeeButton");
-            ParticipateButton = this.FindByName<EventDrones1._4.RegisterButtonToRender>("ParticipateButton");
-            RemPartButton = this.FindByName<EventDrones1._4.RegisterButtonToRender>("RemPartButton");
-            BoardButton = this.FindByName<EventDrones1._4.RegisterButtonToRender>("BoardButton");
-        }
     }
 }

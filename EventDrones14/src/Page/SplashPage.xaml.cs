@@ -7,12 +7,9 @@ using System.Threading.Tasks;
 
 namespace EventDrones1._4.Page
 {
-    public class SplashPage : ContentPage
+    public partial class SplashPage : ContentPage
     {
         private LoginConnection myLoginConnection;
-
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        LogoToRender Logo;
 
         public SplashPage()
         {
@@ -66,12 +63,5 @@ namespace EventDrones1._4.Page
             return DependencyService.Get<ISaveAndLoad>().FileExists("Profile.txt");
         }
 
-
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private void InitializeComponent()
-        {
-            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(SplashPage));
-            Logo = this.FindByName<LogoToRender>("Logo");
-        }
     }
 }
