@@ -5,11 +5,11 @@ namespace EventDrones1._4
 	public class EventViewTemplate: ViewCell
 	{
 		public string EventId{
-			get{ return (string)GetValue (NameProperty);	}
-			set{ SetValue (NameProperty, value);	}
+			get{ return (string)GetValue (EventIdProperty);	}
+			set{ SetValue (EventIdProperty, value);	}
 		}
 
-		public static readonly BindableProperty NameProperty =
+		public static readonly BindableProperty EventIdProperty =
 			BindableProperty.Create(propertyName: "EventId",
 				returnType: typeof(string),
 				declaringType: typeof(EventViewTemplate),

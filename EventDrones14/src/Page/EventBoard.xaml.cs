@@ -24,7 +24,7 @@ namespace EventDrones1._4.Page
         /// <summary>
         /// Use for syncing itself with the thread
         /// </summary>
-        bool haveTo = true;
+        bool keepRefreshing = true;
 
         /// <summary>
         /// Constructs an instance of board given an event
@@ -53,8 +53,8 @@ namespace EventDrones1._4.Page
 
             BoardMessages.BeginRefresh();
 
-            Disappearing += (sender, args) => { haveTo = false; };
-            Appearing += (sender, args) => { haveTo = true; BackgroundRefreshing(); };
+            Disappearing += (sender, args) => { keepRefreshing = false; };
+            Appearing += (sender, args) => { keepRefreshing = true; BackgroundRefreshing(); };
 
             //Participate Button
             ParticipateButton.Clicked += async (sender, args) =>
@@ -156,7 +156,7 @@ namespace EventDrones1._4.Page
         /// </summary>
         public async void BackgroundRefreshing()
         {
-            while (haveTo)
+            while (keepRefreshing)
             {
                 await Task.Delay(8000);
                 if (!BoardMessages.IsRefreshing)
